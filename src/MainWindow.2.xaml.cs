@@ -400,7 +400,7 @@ namespace SelectMonitor_for_Windows
 		}
 		private void btn_4ws_update_Click(object sender, RoutedEventArgs e) {
 			if(!isSVX) {
-				tb_status10.Text="この機能はSVXでのみ使用できます。先にECU診断を行い。SVXであることを確認してください";
+				tb_status11.Text="この機能はSVXでのみ使用できます。先にECU診断を行い。SVXであることを確認してください";
 				return;
 			}
 

@@ -827,7 +827,7 @@ namespace SelectMonitor_for_Windows
 
         private void btn_tcuromid_Click(object sender, RoutedEventArgs e)
         {
-            tcu_romid_dialog diag = new tcu_romid_dialog(
+            ecu_romid_dialog diag = new ecu_romid_dialog(
                 tcuRomIDs,
 tcuMakerStr,
 tcuLabelStr,

@@ -13,148 +13,6 @@ namespace SelectMonitor_for_Windows
     /// </summary>
     public partial class MainWindow : Window
     {
-        internal MediaElement camerashutter;
-        internal TabControl TabControl;
-
-        internal TabItem tab_ecu_diag;
-        internal ComboBox cb_com_ch;
-        internal Button btn_diag, btn_list, btn_ecuromid;
-        internal TextBox tb_rom_id, tb_ecu_maker, tb_ecu_label, tb_mcu_type, tb_register_year, tb_origin, tb_vehicle_name, tb_engine_type;
-        internal TextBox tb_read_error;
-        internal Button btn_read_error;
-        internal TextBox tb_mem_error;
-        internal Button btn_mem_error, btn_diag_wr;
-        internal TextBlock tb_status, tb_build;
-
-        internal TabItem tab_ecu_info;
-        internal Button btn_ecu_update, btn_ecu_snap;
-        internal TextBox tb_bat, tb_speed, tb_rpm, tb_water, tb_advance, tb_airflow, tb_load, tb_throttle, tb_injector, tb_isc;
-        internal TextBox tb_afr1, tb_afr2, tb_knock, tb_canister, tb_o2r_curr, tb_o2r_max, tb_o2r_min, tb_o2l_curr, tb_o2l_max, tb_o2l_min, tb_atmospheric;
-        internal ComboBox cb_ecu_graph1, cb_ecu_graph2, cb_ecu_graph3, cb_ecu_graph4;
-        internal Image img_ecu;
-        internal TextBlock tb_status2, tb_build2;
-
-        internal TabItem tab_ecu_map;
-        internal ComboBox cb_map, cb_ecufile;
-        internal Button btn_map_read;
-        internal TextBlock tb_load0, tb_load1, tb_load2, tb_load3, tb_load4, tb_load5, tb_load6, tb_load7, tb_load8, tb_load9, tb_loadA, tb_loadB, tb_loadC, tb_loadD, tb_loadE, tb_loadF;
-        internal TextBlock tb_rpm0, tb_rpm1, tb_rpm2, tb_rpm3, tb_rpm4, tb_rpm5, tb_rpm6, tb_rpm7, tb_rpm8, tb_rpm9, tb_rpmA, tb_rpmB, tb_rpmC, tb_rpmD, tb_rpmE, tb_rpmF;
-        internal TextBox tb_map00, tb_map01, tb_map02, tb_map03, tb_map04, tb_map05, tb_map06, tb_map07, tb_map08, tb_map09, tb_map0A, tb_map0B, tb_map0C, tb_map0D, tb_map0E, tb_map0F;
-        internal TextBox tb_map10, tb_map11, tb_map12, tb_map13, tb_map14, tb_map15, tb_map16, tb_map17, tb_map18, tb_map19, tb_map1A, tb_map1B, tb_map1C, tb_map1D, tb_map1E, tb_map1F;
-        internal TextBox tb_map20, tb_map21, tb_map22, tb_map23, tb_map24, tb_map25, tb_map26, tb_map27, tb_map28, tb_map29, tb_map2A, tb_map2B, tb_map2C, tb_map2D, tb_map2E, tb_map2F;
-        internal TextBox tb_map30, tb_map31, tb_map32, tb_map33, tb_map34, tb_map35, tb_map36, tb_map37, tb_map38, tb_map39, tb_map3A, tb_map3B, tb_map3C, tb_map3D, tb_map3E, tb_map3F;
-        internal TextBox tb_map40, tb_map41, tb_map42, tb_map43, tb_map44, tb_map45, tb_map46, tb_map47, tb_map48, tb_map49, tb_map4A, tb_map4B, tb_map4C, tb_map4D, tb_map4E, tb_map4F;
-        internal TextBox tb_map50, tb_map51, tb_map52, tb_map53, tb_map54, tb_map55, tb_map56, tb_map57, tb_map58, tb_map59, tb_map5A, tb_map5B, tb_map5C, tb_map5D, tb_map5E, tb_map5F;
-        internal TextBox tb_map60, tb_map61, tb_map62, tb_map63, tb_map64, tb_map65, tb_map66, tb_map67, tb_map68, tb_map69, tb_map6A, tb_map6B, tb_map6C, tb_map6D, tb_map6E, tb_map6F;
-        internal TextBox tb_map70, tb_map71, tb_map72, tb_map73, tb_map74, tb_map75, tb_map76, tb_map77, tb_map78, tb_map79, tb_map7A, tb_map7B, tb_map7C, tb_map7D, tb_map7E, tb_map7F;
-        internal TextBox tb_map80, tb_map81, tb_map82, tb_map83, tb_map84, tb_map85, tb_map86, tb_map87, tb_map88, tb_map89, tb_map8A, tb_map8B, tb_map8C, tb_map8D, tb_map8E, tb_map8F;
-        internal TextBox tb_map90, tb_map91, tb_map92, tb_map93, tb_map94, tb_map95, tb_map96, tb_map97, tb_map98, tb_map99, tb_map9A, tb_map9B, tb_map9C, tb_map9D, tb_map9E, tb_map9F;
-        internal TextBox tb_mapA0, tb_mapA1, tb_mapA2, tb_mapA3, tb_mapA4, tb_mapA5, tb_mapA6, tb_mapA7, tb_mapA8, tb_mapA9, tb_mapAA, tb_mapAB, tb_mapAC, tb_mapAD, tb_mapAE, tb_mapAF;
-        internal TextBox tb_mapB0, tb_mapB1, tb_mapB2, tb_mapB3, tb_mapB4, tb_mapB5, tb_mapB6, tb_mapB7, tb_mapB8, tb_mapB9, tb_mapBA, tb_mapBB, tb_mapBC, tb_mapBD, tb_mapBE, tb_mapBF;
-        internal TextBox tb_mapC0, tb_mapC1, tb_mapC2, tb_mapC3, tb_mapC4, tb_mapC5, tb_mapC6, tb_mapC7, tb_mapC8, tb_mapC9, tb_mapCA, tb_mapCB, tb_mapCC, tb_mapCD, tb_mapCE, tb_mapCF;
-        internal TextBox tb_mapD0, tb_mapD1, tb_mapD2, tb_mapD3, tb_mapD4, tb_mapD5, tb_mapD6, tb_mapD7, tb_mapD8, tb_mapD9, tb_mapDA, tb_mapDB, tb_mapDC, tb_mapDD, tb_mapDE, tb_mapDF;
-        internal TextBox tb_mapE0, tb_mapE1, tb_mapE2, tb_mapE3, tb_mapE4, tb_mapE5, tb_mapE6, tb_mapE7, tb_mapE8, tb_mapE9, tb_mapEA, tb_mapEB, tb_mapEC, tb_mapED, tb_mapEE, tb_mapEF;
-        internal TextBox tb_mapF0, tb_mapF1, tb_mapF2, tb_mapF3, tb_mapF4, tb_mapF5, tb_mapF6, tb_mapF7, tb_mapF8, tb_mapF9, tb_mapFA, tb_mapFB, tb_mapFC, tb_mapFD, tb_mapFE, tb_mapFF;
-        internal Canvas can_map;
-        internal Viewport3D viewport3D;
-        internal TextBlock tb_status3, tb_build3;
-
-        internal TabItem tab_ecu_rom;
-        internal ComboBox cb_ecu_rom;
-        internal Button btn_ecu_rom_read, btn_ecu_rom_save;
-        internal RichTextBox rtb_ecu_mem_dump;
-        internal System.Windows.Controls.Primitives.ScrollBar sc_ecu_rom;
-        internal ProgressBar pb_ecu_rom_read;
-        internal TextBlock tb_ecu_rom_read_progress, tb_ecu_checksum_title;
-        internal TextBox tb_ecu_checksum;
-        internal TextBlock tb_status4, tb_build4;
-
-        internal TabItem tab_tcu_diag;
-        internal Button btn_tcu_diag, btn_tcu_list, btn_tcuromid;
-        internal TextBox tb_tcu_rom_id, tb_tcu_maker, tb_tcu_label, tb_tcu_mcu_type, tb_tcu_register_year, tb_tcu_origin, tb_tcu_vehicle_name, tb_tcu_type;
-        internal TextBox tb_TCU_curr;
-        internal Button btn_TCU_curr_clr;
-        internal TextBox tb_TCU_prev;
-        internal Button btn_TCU_prev_clr, btn_TCU_wr;
-        internal TextBlock tb_status5, tb_build5;
-
-        internal TabItem tab_tcu_info;
-        internal Button btn_tcu_update, btn_tcu_snap;
-        internal TextBox tb_tcu_bat, tb_tcu_speed1, tb_tcu_speed2, tb_tcu_rpm, tb_tcu_atf_temp, tb_tcu_throttle, tb_tcu_gear_pos, tb_tcu_line_pressure, tb_tcu_lock_up;
-        internal TextBox tb_tcu_4wd, tb_tcu_atmospheric, tb_tcu_lever, tb_tcu_diff_lock, tb_tcu_power_mode, tb_tcu_cluse_ctrl, tb_tcu_abs, tb_tcu_manu, tb_tcu_break;
-        internal ComboBox cb_tcu_graph1, cb_tcu_graph2, cb_tcu_graph3, cb_tcu_graph4;
-        internal Image img_tcu;
-        internal TextBlock tb_status6, tb_build6;
-
-        internal TabItem tab_tcu_rom;
-        internal ComboBox cb_tcu_rom;
-        internal Button btn_tcu_rom_read, btn_tcu_rom_save, btn_tcu_rom_load;
-        internal RichTextBox rtb_tcu_mem_dump;
-        internal System.Windows.Controls.Primitives.ScrollBar sc_tcu_rom;
-        internal ProgressBar pb_tcu_rom_read;
-        internal TextBlock tb_tcu_rom_read_progress;
-        internal TextBox tb_tcu_checksum;
-        internal TextBlock tb_status7, tb_build7;
-
-        internal TabItem tab_ac_diag;
-        internal Button btn_ac_diag, btn_ac_list;
-        internal TextBox tb_ac_prev;
-        internal Button btn_ac_prev_clr;
-        internal TextBlock tb_status15, tb_build15;
-
-        internal TabItem tab_ac_info;
-        internal Button btn_ac_update, btn_ac_snap;
-        internal TextBox tb_ac01, tb_ac02, tb_ac03, tb_ac04, tb_ac05, tb_ac06;
-        internal TextBox tb_ac11, tb_ac12, tb_ac13, tb_ac14, tb_ac15, tb_ac16;
-        internal TextBox tb_ac21, tb_ac22, tb_ac23, tb_ac24, tb_ac25, tb_ac26;
-        internal ComboBox cb_ac_graph1, cb_ac_graph2, cb_ac_graph3, cb_ac_graph4;
-        internal Image img_ac;
-        internal TextBlock tb_status8, tb_build8;
-
-        internal TabItem tab_cc_info;
-        internal Button btn_cc_update, btn_cc_snap;
-        internal TextBox tb_cc01, tb_cc02, tb_cc03, tb_cc04, tb_cc05;
-        internal TextBox tb_cc11, tb_cc12, tb_cc13, tb_cc14, tb_cc15;
-        internal TextBox tb_cc21;
-        internal ComboBox cb_cc_graph1, cb_cc_graph2, cb_cc_graph3, cb_cc_graph4;
-        internal Image img_cc;
-        internal TextBlock tb_status9, tb_build9;
-
-        internal TabItem tab_cc_mem;
-        internal ComboBox cb_cc_rom;
-        internal Button btn_cc_rom_read, btn_cc_rom_save;
-        internal RichTextBox rtb_cc_mem_dump;
-        internal ProgressBar pb_cc_rom_read;
-        internal TextBlock tb_cc_rom_read_progress;
-        internal TextBlock tb_status10, tb_build10;
-
-        internal TabItem tab_4ws_diag;
-        internal Button btn_4ws_diag, btn_4ws_list;
-        internal TextBox tb_4ws_curr, tb_4ws_prev;
-        internal Button btn_4ws_prev_clr;
-        internal TextBlock tb_status12, tb_build12;
-
-        internal TabItem tab_4ws_info;
-        internal Button btn_4ws_update, btn_4ws_snap;
-        internal TextBox tb_4ws01, tb_4ws02, tb_4ws03, tb_4ws04, tb_4ws05;
-        internal TextBox tb_4ws11, tb_4ws12, tb_4ws13, tb_4ws14, tb_4ws15;
-        internal TextBox tb_4ws21, tb_4ws22, tb_4ws23;
-        internal ComboBox cb_4ws_graph1, cb_4ws_graph2, cb_4ws_graph3, cb_4ws_graph4;
-        internal Image img_4ws;
-        internal TextBlock tb_status11, tb_build11;
-
-        internal TabItem tab_4ws_mem;
-        internal Button btn_4ws_mem_read, btn_4ws_mem_save, btn_4ws_mem_load;
-        internal RichTextBox rtb_4ws_mem_dump;
-        internal System.Windows.Controls.Primitives.ScrollBar sc_4ws_mem;
-        internal ProgressBar pb_4ws_mem_read;
-        internal TextBlock tb_4ws_mem_read_progress;
-        internal TextBlock tb_status13, tb_build13;
-
-        internal TabItem tab_info;
-        internal TextBlock tb_build14;
-        internal Hyperlink hyp_url;
-
         public void InitializeComponent()
         {
             NameScope.SetNameScope(this, new NameScope());
@@ -526,7 +384,7 @@ namespace SelectMonitor_for_Windows
 
             WrapPanel previous = AddLayoutRow(page);
             tb_ac_prev = AddValueBox(previous, "tb_ac_prev");
-            btn_ac_prev_clr = AddButton(previous, "btn_ac_prev_clr", btn_4WS_prev_clr_Click);
+            btn_ac_prev_clr = AddButton(previous, "btn_ac_prev_clr", btn_ac_prev_clr_Click);
         }
 
         private void BuildAcInfoTab()
@@ -714,6 +572,7 @@ namespace SelectMonitor_for_Windows
         private DockPanel CreateTab(string tabName, out TabItem tab)
         {
             tab = Named(new TabItem(), tabName);
+            tab.Header = Properties.Resources.ResourceManager.GetString(tabName);
             DockPanel page = new DockPanel();
             tab.Content = page;
             TabControl.Items.Add(tab);
@@ -742,6 +601,7 @@ namespace SelectMonitor_for_Windows
         private TextBlock AddTextBlock(Panel parent, string name)
         {
             TextBlock block = Named(new TextBlock(), name);
+            block.Text = Properties.Resources.ResourceManager.GetString(name);
             parent.Children.Add(block);
             return block;
         }
@@ -749,6 +609,7 @@ namespace SelectMonitor_for_Windows
         private TextBox AddValueBox(Panel parent, string name)
         {
             TextBox box = Named(new TextBox(), name);
+            if (Properties.Resources.ResourceManager.GetString(name) != null) parent.Children.Add(new TextBlock { Text = Properties.Resources.ResourceManager.GetString(name) });
             box.KeyDown += inhibit_KeyDown;
             parent.Children.Add(box);
             return box;
@@ -757,6 +618,7 @@ namespace SelectMonitor_for_Windows
         private Button AddButton(Panel parent, string name, RoutedEventHandler click)
         {
             Button button = Named(new Button(), name);
+            button.Content = Properties.Resources.ResourceManager.GetString(name);
             button.Click += click;
             parent.Children.Add(button);
             return button;
@@ -765,6 +627,7 @@ namespace SelectMonitor_for_Windows
         private ComboBox AddComboBox(Panel parent, string name, SelectionChangedEventHandler selectionChanged)
         {
             ComboBox comboBox = Named(new ComboBox(), name);
+            if (Properties.Resources.ResourceManager.GetString(name) != null) parent.Children.Add(new TextBlock { Text = Properties.Resources.ResourceManager.GetString(name) });
             comboBox.SelectionChanged += selectionChanged;
             parent.Children.Add(comboBox);
             return comboBox;

@@ -39,11 +39,11 @@ namespace SelectMonitor_for_Windows
         private static extern int WritePrivateProfileString(String lpApplicationName, String lpKeyName, String lpstring, String lpFileName);
 
         [DllImport("user32.dll")]
-        private static extern int GetWindowRect(IntPtr hWnd, out Rect lpRect);
+        private static extern int GetWindowRect(IntPtr hWnd, out RECT lpRect);
         [DllImport("user32.dll")]
         private static extern IntPtr GetForegroundWindow();
         [DllImport("DwmApi.dll")]
-        private static extern uint DwmGetWindowAttribute(IntPtr hWnd, DWMWINDOWATTRIBUTE dwAttribute, out Rect rect, int cbAttribute);
+        private static extern uint DwmGetWindowAttribute(IntPtr hWnd, DWMWINDOWATTRIBUTE dwAttribute, out RECT rect, int cbAttribute);
 
         #region 4WS
         #region 4WS共通
