@@ -738,7 +738,6 @@ namespace SelectMonitor_for_Windows
                         timeout = (CMD_TIMEOUT * cmd.Length);
                         ftdiWrite(cmd, cmd.Length);
                     }
-                    return false;
                 }
             }
             sendStop();
