@@ -197,6 +197,9 @@ namespace SelectMonitor_for_Windows
             Array.Clear(read_ecu_mem_failed, 0, read_ecu_mem_failed.Length);
             if (rtb_ecu_mem_dump.ActualHeight > 0)
                 ecuDispLines = (int)((float)rtb_ecu_mem_dump.ActualHeight / rtb_ecu_mem_dump.FontSize);
+            sc_ecu_rom.Maximum = read_ecu_mem.Length - 16;  // 64KiBを16バイト単位でスクロール
+            sc_ecu_rom.SmallChange = 16;
+            sc_ecu_rom.LargeChange = ecuDispLines * 16;
             updateECUMemDump();
             update_ecu_dump_pos(0);
             th_ecu_rom_read = new Thread(thread_ecu_rom_read);
@@ -372,6 +375,14 @@ namespace SelectMonitor_for_Windows
                             }
                         } while ((addr <= lastAddr) && isEcuRomReadRun);
                         isEcuRomReadRun = false;
+                        if (startAddr == ecuMemTop[CB_ECU_ROM])
+                        {
+                            // ROM領域のチェックサム(全バイトの16ビット和)
+                            int sum = 0;
+                            for (int i = startAddr; i <= lastAddr; ++i)
+                                sum += read_ecu_mem[i];
+                            Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => { tb_ecu_checksum.Text = String.Format("{0:X4}", sum & 0xFFFF); }));
+                        }
                         Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                         {
                             btn_ecu_rom_read.Content = Properties.Resources.btn_ecu_read2;
