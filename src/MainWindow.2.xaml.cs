@@ -39,7 +39,7 @@ namespace SelectMonitor_for_Windows
 		}
 		void enable_4ws_diag_items() {
 			btn_4ws_diag.IsEnabled   =true;
-			btn_4ws_prev_clr.IsEnabled=false;
+			btn_4ws_prev_clr.IsEnabled=true;
 		}
 		void disable_4ws_diag_items() {
 			btn_4ws_diag.IsEnabled   =false;
@@ -129,6 +129,7 @@ namespace SelectMonitor_for_Windows
 				}
 			}
 			tb_4ws_prev.Text="";
+			btn_4ws_diag.IsEnabled=true;
 		}
 		#endregion
 
@@ -612,15 +613,18 @@ namespace SelectMonitor_for_Windows
 		#endregion
 		#region 4WS Memory Tab
 		void init_4ws_mem_tab() {
-			btn_4ws_mem_load.Visibility=Visibility.Hidden;
 			Array.Clear(read_4ws_mem, 0, read_4ws_mem.Length);
 			Array.Clear(read_4ws_mem_valid, 0, read_4ws_mem_valid.Length);
 			Array.Clear(read_4ws_mem_failed, 0, read_4ws_mem_failed.Length);
 			if(rtb_4ws_mem_dump.ActualHeight>0) {
 				fwsDispLines=(int)(rtb_4ws_mem_dump.ActualHeight/rtb_4ws_mem_dump.FontSize);
 			}
+			sc_4ws_mem.Maximum=fwsMemTop[CB_4WS_RAM]+fwsMemSize[CB_4WS_RAM]-16;	// FF00～FFFFを16バイト単位でスクロール
+			sc_4ws_mem.Minimum=fwsMemTop[CB_4WS_RAM];
+			sc_4ws_mem.SmallChange=16;
+			sc_4ws_mem.LargeChange=fwsDispLines*16;
 			update4wsMemDump();
-			update_4ws_dump_pos(0);
+			update_4ws_dump_pos(fwsDumpPos);
 
 			th_4ws_mem_read=new Thread(new ThreadStart(thread_4ws_mem_read));
 			th_4ws_mem_read.Priority=ThreadPriority.Normal;

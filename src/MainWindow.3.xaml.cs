@@ -71,7 +71,7 @@ namespace SelectMonitor_for_Windows
                             }
                         } while ((addr <= lastAddr) && is4wsMemReadRun && isComOpened);
                         is4wsMemReadRun = false;
-                        this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => { btn_4ws_mem_read.IsEnabled = true; }));
+                        this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => { btn_4ws_mem_read.Content = Properties.Resources.btn_4ws_mem_read; btn_4ws_mem_read.IsEnabled = true; }));
                         DoEvents();
                     }
                     else
@@ -84,7 +84,7 @@ namespace SelectMonitor_for_Windows
                     if (is4wsMemReadRun)
                     {
                         is4wsMemReadRun = false;
-                        this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => { btn_4ws_mem_read.IsEnabled = true;}));
+                        this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => { btn_4ws_mem_read.Content = Properties.Resources.btn_4ws_mem_read; btn_4ws_mem_read.IsEnabled = true;}));
                     }
                     Thread.Sleep(1000);
                 }
@@ -191,7 +191,7 @@ namespace SelectMonitor_for_Windows
         private void enable_ac_diag_items()
         {
             btn_ac_diag.IsEnabled = true;
-            btn_ac_prev_clr.IsEnabled = false; 
+            btn_ac_prev_clr.IsEnabled = true; 
         }
 
         private void disable_ac_diag_items()
@@ -269,6 +269,7 @@ namespace SelectMonitor_for_Windows
                 }
             }
             tb_ac_prev.Text = "";
+            btn_ac_diag.IsEnabled = true;
         }
 
         private bool readACMemCore(int addr, out byte val, bool bDoubleCheck)   //  !A
@@ -508,6 +509,7 @@ namespace SelectMonitor_for_Windows
             acParamStr[12] = Properties.Resources.tb_blower_voltage;
             acParamStr[13] = Properties.Resources.tb_inlet;
             acParamStr[14] = Properties.Resources.tb_solenoid_curr;
+            acParamStr[15] = Properties.Resources.tb_egi_to_ac;
             acParamStr[16] = Properties.Resources.tb_ac_switches;
             acParamStr[17] = Properties.Resources.tb_diagnosis;
 
