@@ -779,6 +779,11 @@ namespace SelectMonitor_for_Windows
                     tcu_mem[5] = val;
                 }
             }
+            for (int addr = 0x95; addr <= 0x98; ++addr)
+            {
+                if (readTCUMem(addr, out val, true))
+                    tcu_mem[addr] = val;
+            }
             bool hit = false;
             tb_TCU_curr.Text = "";
             for (int i = 0; i < errTCUCurrAddr.Length; ++i)
@@ -855,7 +860,7 @@ tcuTypeStr);
         {
             if (!isTCU_SVX)
                 return;
-            btn_read_error.IsEnabled = false;
+            btn_tcu_diag.IsEnabled = false;
             bool ret = true;
             if (tcu_mem[1] != 0)
             {
@@ -906,13 +911,14 @@ tcuTypeStr);
                 }
             }
             tb_TCU_curr.Text = "";
+            btn_tcu_diag.IsEnabled = true;
         }
 
         private void btn_TCU_prev_clr_Click(object sender, RoutedEventArgs e)
         {
             if (!isTCU_SVX)
                 return;
-            btn_read_error.IsEnabled = false;
+            btn_tcu_diag.IsEnabled = false;
             bool ret = true;
             if (tcu_mem[3] != 0)
             {
@@ -931,6 +937,7 @@ tcuTypeStr);
                 }
             }
             tb_TCU_prev.Text = "";
+            btn_tcu_diag.IsEnabled = true;
         }
 
 
