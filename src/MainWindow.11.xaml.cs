@@ -41,10 +41,10 @@ namespace SelectMonitor_for_Windows
             viewport3D.Camera = new PerspectiveCamera(new Point3D(28, 28, 40), new Vector3D(-20.5, -20, -29.5), new Vector3D(0, 1, 0), 60);
             viewport3D.Children.Add(new ModelVisual3D() { Content = new AmbientLight(Color.FromRgb(0x60, 0x60, 0x60)) });
 
-            // 0番目はECUのメモリ、以降はプログラムのフォルダの.binファイル
+            // 0番目はECUのメモリ、以降はカレントフォルダの.binファイル
             cb_ecufile.Items.Clear();
             cb_ecufile.Items.Add(Properties.Resources.str_ecu_memory);
-            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.bin"))
+            foreach (string file in Directory.GetFiles(".", "*.bin"))
             {
                 cb_ecufile.Items.Add(Path.GetFileName(file));
             }

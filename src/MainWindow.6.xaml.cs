@@ -375,7 +375,7 @@ namespace SelectMonitor_for_Windows
                             }
                         } while ((addr <= lastAddr) && isEcuRomReadRun);
                         isEcuRomReadRun = false;
-                        if (startAddr == ecuMemTop[CB_ECU_ROM])
+                        if ((addr > lastAddr) && (startAddr == ecuMemTop[CB_ECU_ROM]))
                         {
                             // ROM領域のチェックサム(全バイトの16ビット和)
                             int sum = 0;

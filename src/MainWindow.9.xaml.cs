@@ -57,7 +57,7 @@ namespace SelectMonitor_for_Windows
             ecuLabelStr = new string[] { Properties.Resources.tb_unknown };
             ecuMcuStr = new string[] { "Mitsubishi M37791" };
             ecuYearStr = new string[] { "1994" };
-            ecuOriginStr = new string[] { "JDM" };
+            ecuOriginStr = new string[] { "国内" };
             ecuVehicleStr = new string[] { "Alcyone SVX" };
             ecuEngineStr = new string[] { "EG33" };
 
