@@ -121,14 +121,14 @@ namespace SelectMonitor_for_Windows
 			btn_4ws_diag.IsEnabled=false;
 			bool ret=true;
 			for(int i=0;i<5;i++) {
-				if(fws_mem[0xFF02+i]!=0) {
+				if(ret && fws_mem[0xFF02+i]!=0) {
 					ret=write4WSMem(0xFF02+i, 0);
 					if(ret) {
 						fws_mem[0xFF02+i]=0;
 					}
 				}
 			}
-			tb_4ws_prev.Text="";
+			if(ret)tb_4ws_prev.Text="";
 			btn_4ws_diag.IsEnabled=true;
 		}
 		#endregion
@@ -240,6 +240,7 @@ namespace SelectMonitor_for_Windows
 						if(rxData[0]==txData[1] && rxData[1]==txData[2]) {
 							if(r_back)break;
 							else r_back=true;
+							rx_cnt=0;
 						}
 						else {
 							rxData[0]=rxData[1];
@@ -511,84 +512,94 @@ namespace SelectMonitor_for_Windows
 			bmp_4ws_graph.Render(dv);
 		}
 		private void cb_4ws_graph1_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-			fwsItemIndex[0]=cb_4ws_graph1.SelectedIndex-1;
-			fwsDataPos=0;
+			lock(fwsData) {
+				fwsItemIndex[0]=cb_4ws_graph1.SelectedIndex-1;
+				fwsDataPos=0;
+			}
 			draw4WSGraph();
 		}
 		private void cb_4ws_graph2_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-			fwsItemIndex[1]=cb_4ws_graph2.SelectedIndex-1;
-			fwsDataPos=0;
+			lock(fwsData) {
+				fwsItemIndex[1]=cb_4ws_graph2.SelectedIndex-1;
+				fwsDataPos=0;
+			}
 			draw4WSGraph();
 		}
 		private void cb_4ws_graph3_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-			fwsItemIndex[2]=cb_4ws_graph3.SelectedIndex-1;
-			fwsDataPos=0;
+			lock(fwsData) {
+				fwsItemIndex[2]=cb_4ws_graph3.SelectedIndex-1;
+				fwsDataPos=0;
+			}
 			draw4WSGraph();
 		}
 		private void cb_4ws_graph4_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-			fwsItemIndex[3]=cb_4ws_graph4.SelectedIndex-1;
-			fwsDataPos=0;
+			lock(fwsData) {
+				fwsItemIndex[3]=cb_4ws_graph4.SelectedIndex-1;
+				fwsDataPos=0;
+			}
 			draw4WSGraph();
 		}
 		void thread_4ws_scan() {
 			while(!isClosing) {
 				if(isComOpened && tabIndex==TAB_4WS_INFO && !b4WSUpdating) {
-					if(fwsDataPos>=730) {
-						for(int x=0;x<739;x++) {
-							for(int ch=0;ch<4;ch++) {
-								fwsData[x, ch]=fwsData[x+1, ch];
+					lock(fwsData) {
+						if(fwsDataPos>=730) {
+							for(int x=0;x<739;x++) {
+								for(int ch=0;ch<4;ch++) {
+									fwsData[x, ch]=fwsData[x+1, ch];
+								}
 							}
+							fwsDataPos--;
 						}
-						fwsDataPos--;
-					}
 
-					// データ更新
-					bool b_err=false;
-					for(int ch=0;ch<4;ch++) {
-						int index=fwsItemIndex[ch];
-						if(index>=0) {
-							bool b=true;
-							if(fwsIs16bit[index]) {
-								byte u8=0;
-								byte l8=0;
-								b=read4WSMem(fwsParamAddr[index], out u8);
-								if(b) {
-									fws_mem[fwsParamAddr[index]]=u8;
-									b=read4WSMem(fwsParamAddr[index]+1, out l8);
+						// データ更新
+						bool b_err=false;
+						for(int ch=0;ch<4;ch++) {
+							int index=fwsItemIndex[ch];
+							if(index>=0) {
+								bool b=true;
+								if(fwsIs16bit[index]) {
+									byte u8=0;
+									byte l8=0;
+									b=read4WSMem(fwsParamAddr[index], out u8);
 									if(b) {
-										fws_mem[fwsParamAddr[index]+1]=l8;
-										ushort val=(ushort)((((ushort)u8<<8)|l8)&fwsMask[index]);
-										fwsData[fwsDataPos, ch]=(ushort)(val);
+										fws_mem[fwsParamAddr[index]]=u8;
+										b=read4WSMem(fwsParamAddr[index]+1, out l8);
+										if(b) {
+											fws_mem[fwsParamAddr[index]+1]=l8;
+											ushort val=(ushort)((((ushort)u8<<8)|l8)&fwsMask[index]);
+											fwsData[fwsDataPos, ch]=(ushort)(val);
+											this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => {
+												fwsItemTextUpdate(index, val);
+											}));
+										}
+									}
+								}
+								else {
+									byte val=0;
+									b=read4WSMem(fwsParamAddr[index], out val);
+									if(b) {
+										fwsData[fwsDataPos, ch]=val;
+										fws_mem[fwsParamAddr[index]]=val;
 										this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => {
 											fwsItemTextUpdate(index, val);
 										}));
 									}
 								}
-							}
-							else {
-								byte val=0;
-								b=read4WSMem(fwsParamAddr[index], out val);
-								if(b) {
-									fwsData[fwsDataPos, ch]=val;
-									fws_mem[fwsParamAddr[index]]=val;
-									this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => {
-										fwsItemTextUpdate(index, val);
-									}));
-								}
-							}
 
-							if(!b) {
-								if(fwsDataPos>0) {
-									fwsData[fwsDataPos, ch]=fwsData[fwsDataPos-1, ch];
-								}
-								else {
-									b_err=true;
-									break;
+								if(!b) {
+									if(fwsDataPos>0) {
+										fwsData[fwsDataPos, ch]=fwsData[fwsDataPos-1, ch];
+									}
+									else {
+										b_err=true;
+										break;
+									}
 								}
 							}
 						}
+						if(!b_err)fwsDataPos++;
 					}
-					if(!b_err)fwsDataPos++;
 
 					Thread.Sleep(1);
 				}

@@ -50,7 +50,7 @@ namespace SelectMonitor_for_Windows
                                         update_4ws_dump_pos(addr);
                                         this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => { pb_4ws_mem_read.Value = (double)((addr - startAddr) * 100 / (lastAddr + 1 - startAddr)); }));
                                     }
-                                    else if (addr == lastAddr)
+                                    else if (addr > lastAddr)
                                     {
                                         update4wsMemDump();
                                         update_4ws_dump_pos(addr);
@@ -123,7 +123,6 @@ namespace SelectMonitor_for_Windows
                 {
                     fs = new FileStream(path + "\\" + shortname, FileMode.Create, FileAccess.Write); 
                     fs.Write(read_4ws_mem, 0, read_4ws_mem.Length);
-                    fs.Dispose();
                 }
                 catch (Exception)
                 {
@@ -131,6 +130,10 @@ namespace SelectMonitor_for_Windows
                     {
                         showStatus(string.Format(Properties.Resources.fmt_cannot_open, shortname));
                     }
+                }
+                finally
+                {
+                    if (fs != null) fs.Dispose();
                 }
             }
         }
@@ -152,8 +155,8 @@ namespace SelectMonitor_for_Windows
                 try
                 {
                     fs = new FileStream(path + "\\" + shortname, FileMode.Open, FileAccess.Read);
+                    Array.Clear(read_4ws_mem, 0, read_4ws_mem.Length);
                     fs.Read(read_4ws_mem, 0, read_4ws_mem.Length);
-                    fs.Dispose();
                     update4wsMemDump();
                 }
                 catch (Exception)
@@ -162,6 +165,10 @@ namespace SelectMonitor_for_Windows
                     {
                         showStatus(string.Format(Properties.Resources.fmt_cannot_open, shortname));
                     }
+                }
+                finally
+                {
+                    if (fs != null) fs.Dispose();
                 }
             }
         }
@@ -259,7 +266,7 @@ namespace SelectMonitor_for_Windows
             bool isA = true;
             for (int k = 0; k < 3; k++)
             {
-                if (ac_mem[18 + k] != 0)
+                if (isA && ac_mem[18 + k] != 0)
                 {
                     isA = writeACMem(18 + k, 0);
                     if (isA)
@@ -268,7 +275,7 @@ namespace SelectMonitor_for_Windows
                     }
                 }
             }
-            tb_ac_prev.Text = "";
+            if (isA) tb_ac_prev.Text = "";
             btn_ac_diag.IsEnabled = true;
         }
 
@@ -438,6 +445,7 @@ namespace SelectMonitor_for_Windows
                         {
                             if (wrote) break;
                             wrote = true;
+                            kCode = 0;
                         }
                         else
                         {
@@ -797,29 +805,41 @@ namespace SelectMonitor_for_Windows
 
         private void cb_ac_graph1_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            acItemIndex[0] = acGraphIndex[cb_ac_graph1.SelectedIndex];
-            acDataPos = 0;  // reset value
+            lock (acData)
+            {
+                acItemIndex[0] = acGraphIndex[cb_ac_graph1.SelectedIndex];
+                acDataPos = 0;  // reset value
+            }
             drawACGraph();
         }
 
         private void cb_ac_graph2_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            acItemIndex[1] = acGraphIndex[cb_ac_graph2.SelectedIndex];
-            acDataPos = 0;  // reset value
+            lock (acData)
+            {
+                acItemIndex[1] = acGraphIndex[cb_ac_graph2.SelectedIndex];
+                acDataPos = 0;  // reset value
+            }
             drawACGraph();
         }
 
         private void cb_ac_graph3_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            acItemIndex[2] = acGraphIndex[cb_ac_graph3.SelectedIndex];
-            acDataPos = 0;  // reset value
+            lock (acData)
+            {
+                acItemIndex[2] = acGraphIndex[cb_ac_graph3.SelectedIndex];
+                acDataPos = 0;  // reset value
+            }
             drawACGraph();
         }
 
         private void cb_ac_graph4_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            acItemIndex[3] = acGraphIndex[cb_ac_graph4.SelectedIndex];
-            acDataPos = 0;  // reset value
+            lock (acData)
+            {
+                acItemIndex[3] = acGraphIndex[cb_ac_graph4.SelectedIndex];
+                acDataPos = 0;  // reset value
+            }
             drawACGraph();
         }
     }

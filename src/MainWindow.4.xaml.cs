@@ -24,61 +24,64 @@ namespace SelectMonitor_for_Windows
                 {
                     bool bInvalid = false;
 
-                    // Shift Data
-                    if (acDataPos >= 730)
+                    lock (acData)
                     {
-                        for (int d = 0; d < 739; d++)
+                        // Shift Data
+                        if (acDataPos >= 730)
                         {
-                            for (int i = 0; i < 4; i++)
+                            for (int d = 0; d < 739; d++)
                             {
-                                acData[d, i] = acData[d + 1, i];
-                            }
-                        }
-                        acDataPos--;
-                    }
-
-                    bInvalid = false;
-                    for (int i = 0; i < 4; i++)
-                    {
-                        int acIndex = acItemIndex[i];
-                        if (acIndex >= 0)
-                        {
-                            byte ival = 0;
-                            if (readACMem(acParamAddr[acIndex], out ival, true))
-                            {
-                                if(ival==0 && acIndex != 0 && acIndex < 8)
+                                for (int i = 0; i < 4; i++)
                                 {
-                                    bInvalid = true;
+                                    acData[d, i] = acData[d + 1, i];
+                                }
+                            }
+                            acDataPos--;
+                        }
+
+                        bInvalid = false;
+                        for (int i = 0; i < 4; i++)
+                        {
+                            int acIndex = acItemIndex[i];
+                            if (acIndex >= 0)
+                            {
+                                byte ival = 0;
+                                if (readACMem(acParamAddr[acIndex], out ival, true))
+                                {
+                                    if(ival==0 && acIndex != 0 && acIndex < 8)
+                                    {
+                                        bInvalid = true;
+                                    }
+                                    else
+                                    {
+                                        acData[acDataPos, i] = ival;
+                                        ac_mem[acParamAddr[acIndex]] = ival;
+                                        this.Dispatcher.BeginInvoke(DispatcherPriority.Background,
+                                                        new Action(() =>
+                                                        {
+                                                            acItemTextUpdate(acIndex, ival);
+                                                        }));
+                                    }
                                 }
                                 else
                                 {
-                                    acData[acDataPos, i] = ival;
-                                    ac_mem[acParamAddr[acIndex]] = ival;
-                                    this.Dispatcher.BeginInvoke(DispatcherPriority.Background,
-                                                    new Action(() =>
-                                                    {
-                                                        acItemTextUpdate(acIndex, ival);
-                                                    }));
+                                    bInvalid = true;
                                 }
-                            }
-                            else
-                            {
-                                bInvalid = true;
-                            }
 
-                            if(bInvalid == true)
-                            {
-                                if (acDataPos > 0)
+                                if(bInvalid == true)
                                 {
-                                    acData[acDataPos, i] = acData[acDataPos - 1, i];
-                                    bInvalid = false;
+                                    if (acDataPos > 0)
+                                    {
+                                        acData[acDataPos, i] = acData[acDataPos - 1, i];
+                                        bInvalid = false;
+                                    }
                                 }
                             }
                         }
-                    }
-                    if (bInvalid == false)
-                    {
-                        acDataPos++;
+                        if (bInvalid == false)
+                        {
+                            acDataPos++;
+                        }
                     }
 
                     Thread.Sleep(1);
@@ -510,29 +513,41 @@ namespace SelectMonitor_for_Windows
 
         private void cb_cc_graph1_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ccItemIndex[0] = cb_cc_graph1.SelectedIndex - 1;
-            ccDataPos = 0;
+            lock (ccData)
+            {
+                ccItemIndex[0] = cb_cc_graph1.SelectedIndex - 1;
+                ccDataPos = 0;
+            }
             drawCCGraph();
         }
 
         private void cb_cc_graph2_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ccItemIndex[1] = cb_cc_graph2.SelectedIndex - 1;
-            ccDataPos = 0;
+            lock (ccData)
+            {
+                ccItemIndex[1] = cb_cc_graph2.SelectedIndex - 1;
+                ccDataPos = 0;
+            }
             drawCCGraph();
         }
 
         private void cb_cc_graph3_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ccItemIndex[2] = cb_cc_graph3.SelectedIndex - 1;
-            ccDataPos = 0;
+            lock (ccData)
+            {
+                ccItemIndex[2] = cb_cc_graph3.SelectedIndex - 1;
+                ccDataPos = 0;
+            }
             drawCCGraph();
         }
 
         private void cb_cc_graph4_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            ccItemIndex[3] = cb_cc_graph4.SelectedIndex - 1;
-            ccDataPos = 0;
+            lock (ccData)
+            {
+                ccItemIndex[3] = cb_cc_graph4.SelectedIndex - 1;
+                ccDataPos = 0;
+            }
             drawCCGraph();
         }
 
@@ -609,54 +624,57 @@ namespace SelectMonitor_for_Windows
                     {
                         bool bInvalid = false;
 
-                        // Shift Data
-                        if (ccDataPos >= 730)
+                        lock (ccData)
                         {
-                            for (int d = 0; d < 739; d++)
+                            // Shift Data
+                            if (ccDataPos >= 730)
                             {
-                                for (int i = 0; i < 4; i++)
+                                for (int d = 0; d < 739; d++)
                                 {
-                                    ccData[d, i] = ccData[d + 1, i];
-                                }
-                            }
-                            ccDataPos--;
-                        }
-
-                        bInvalid = false;
-                        for (int i = 0; i < 4; i++)
-                        {
-                            int ccIndex = ccItemIndex[i];
-                            if (ccIndex >= 0)
-                            {
-                                byte ival = 0;
-                                if (readCCMem(ccParamAddr[ccIndex], out ival, false) == true)
-                                {
-                                    ccData[ccDataPos, i] = ival;
-                                    cc_mem[ccParamAddr[ccIndex]] = ival;
-
-                                    this.Dispatcher.BeginInvoke(DispatcherPriority.Background,
-                                                    new Action(() =>
-                                                    {
-                                                        ccItemTextUpdate(ccIndex, ival);
-                                                    }));
-                                }
-                                else
-                                {
-                                    if (ccDataPos > 0)
+                                    for (int i = 0; i < 4; i++)
                                     {
-                                        ccData[ccDataPos, i] = ccData[ccDataPos - 1, i];
+                                        ccData[d, i] = ccData[d + 1, i];
+                                    }
+                                }
+                                ccDataPos--;
+                            }
+
+                            bInvalid = false;
+                            for (int i = 0; i < 4; i++)
+                            {
+                                int ccIndex = ccItemIndex[i];
+                                if (ccIndex >= 0)
+                                {
+                                    byte ival = 0;
+                                    if (readCCMem(ccParamAddr[ccIndex], out ival, false) == true)
+                                    {
+                                        ccData[ccDataPos, i] = ival;
+                                        cc_mem[ccParamAddr[ccIndex]] = ival;
+
+                                        this.Dispatcher.BeginInvoke(DispatcherPriority.Background,
+                                                        new Action(() =>
+                                                        {
+                                                            ccItemTextUpdate(ccIndex, ival);
+                                                        }));
                                     }
                                     else
                                     {
-                                        bInvalid = true;
+                                        if (ccDataPos > 0)
+                                        {
+                                            ccData[ccDataPos, i] = ccData[ccDataPos - 1, i];
+                                        }
+                                        else
+                                        {
+                                            bInvalid = true;
+                                        }
                                     }
                                 }
                             }
-                        }
 
-                        if (bInvalid == false)
-                        {
-                            ccDataPos++;
+                            if (bInvalid == false)
+                            {
+                                ccDataPos++;
+                            }
                         }
 
                         Thread.Sleep(1);
@@ -863,7 +881,7 @@ namespace SelectMonitor_for_Windows
                                                                       }));
 
                                     }
-                                    else if (addr == lastAddr)
+                                    else if (addr > lastAddr)
                                     {
                                         updateCCMemDump();
                                         update_cc_dump_pos(addr);
@@ -962,13 +980,16 @@ namespace SelectMonitor_for_Windows
                 {
                     f = new System.IO.FileStream(dir + "\\" + fname, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                     f.Write(read_cc_mem, 0, read_cc_mem.Length);
-                    f.Dispose();
                 }
                 catch (Exception)
                 {
                     if (tb_status != null)
                         showStatus(string.Format(Properties.Resources.fmt_cannot_open, fname));
                     return;
+                }
+                finally
+                {
+                    if (f != null) f.Dispose();
                 }
             }
         }

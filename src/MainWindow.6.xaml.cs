@@ -33,13 +33,17 @@ namespace SelectMonitor_for_Windows
                 {
                     fin = new FileStream(file_path, FileMode.Open, FileAccess.Read);
                     int read_length = (int)Math.Min(temp_ecu_mem.Length, fin.Length);
+                    Array.Clear(temp_ecu_mem, 0, temp_ecu_mem.Length);
                     fin.Read(temp_ecu_mem, 0, read_length);
-                    fin.Dispose();
                 }
                 catch (Exception ex)
                 {
                     if (tb_status != null)
                         tb_status3.Text = String.Format("{0}をオープンできません", file_path);
+                }
+                finally
+                {
+                    if (fin != null) fin.Dispose();
                 }
             }
 
@@ -348,7 +352,7 @@ namespace SelectMonitor_for_Windows
                                             pb_ecu_rom_read.Value = ((addr - startAddr) * 100) / (lastAddr + 1 - startAddr);
                                         }));
                                     }
-                                    else if (addr == lastAddr)
+                                    else if (addr > lastAddr)
                                     {
                                         updateECUMemDump();
                                         update_ecu_dump_pos(addr);
@@ -444,13 +448,16 @@ namespace SelectMonitor_for_Windows
                 {
                     fout = new FileStream(dirName + "\\" + newFileName, FileMode.Create, FileAccess.Write);
                     fout.Write(read_ecu_mem, 0, read_ecu_mem.Length);
-                    fout.Dispose();
                 }
                 catch (Exception ex)
                 {
                     if (tb_status != null)
                         showStatus(String.Format(Properties.Resources.fmt_cannot_open, newFileName));
                     return;
+                }
+                finally
+                {
+                    if (fout != null) fout.Dispose();
                 }
             }
         }
@@ -726,6 +733,7 @@ namespace SelectMonitor_for_Windows
                             else
                             {
                                 second_one = true;
+                                ackLen = 0;
                             }
                         }
                         else
@@ -870,7 +878,7 @@ tcuTypeStr);
                     tcu_mem[1] = 0;
                 }
             }
-            if (tcu_mem[5] != 0)
+            if (ret && tcu_mem[5] != 0)
             {
                 ret = writeTCUMem(5, 0);
                 if (ret)
@@ -878,7 +886,7 @@ tcuTypeStr);
                     tcu_mem[5] = 0;
                 }
             }
-            if (tcu_mem[149] != 0)
+            if (ret && tcu_mem[149] != 0)
             {
                 ret = writeTCUMem(149, 0);
                 if (ret)
@@ -886,7 +894,7 @@ tcuTypeStr);
                     tcu_mem[149] = 0;
                 }
             }
-            if (tcu_mem[150] != 0)
+            if (ret && tcu_mem[150] != 0)
             {
                 ret = writeTCUMem(150, 0);
                 if (ret)
@@ -894,7 +902,7 @@ tcuTypeStr);
                     tcu_mem[150] = 0;
                 }
             }
-            if (tcu_mem[151] != 0)
+            if (ret && tcu_mem[151] != 0)
             {
                 ret = writeTCUMem(151, 0);
                 if (ret)
@@ -902,7 +910,7 @@ tcuTypeStr);
                     tcu_mem[151] = 0;
                 }
             }
-            if (tcu_mem[152] != 0)
+            if (ret && tcu_mem[152] != 0)
             {
                 ret = writeTCUMem(152, 0);
                 if (ret)
@@ -910,7 +918,7 @@ tcuTypeStr);
                     tcu_mem[152] = 0;
                 }
             }
-            tb_TCU_curr.Text = "";
+            if (ret) tb_TCU_curr.Text = "";
             btn_tcu_diag.IsEnabled = true;
         }
 
@@ -928,7 +936,7 @@ tcuTypeStr);
                     tcu_mem[3] = 0;
                 }
             }
-            if (tcu_mem[4] != 0)
+            if (ret && tcu_mem[4] != 0)
             {
                 ret = writeTCUMem(4, 0);
                 if (ret)
@@ -936,7 +944,7 @@ tcuTypeStr);
                     tcu_mem[4] = 0;
                 }
             }
-            tb_TCU_prev.Text = "";
+            if (ret) tb_TCU_prev.Text = "";
             btn_tcu_diag.IsEnabled = true;
         }
 

@@ -297,6 +297,7 @@ namespace SelectMonitor_for_Windows
                             else
                             {
                                 second_one = true;
+                                ackLen = 0;
                             }
                         }
                         else
@@ -379,7 +380,10 @@ namespace SelectMonitor_for_Windows
             for (int i = 0; i < 4; ++i)
             {
                 if (!readECUMem(0x1026 + i, out val, true))
-                    break;
+                {
+                    tb_read_error.Text = Properties.Resources.str_read_fail + "\n";
+                    return;
+                }
                 ecu_mem[0x1026 + i] = val;
             }
             bool hit = false;
@@ -398,7 +402,10 @@ namespace SelectMonitor_for_Windows
             for (int i = 0; i < 4; ++i)
             {
                 if (!readECUMem(0x12B9 + i, out val, true))
-                    break;
+                {
+                    tb_mem_error.Text = Properties.Resources.str_read_fail + "\n";
+                    return;
+                }
                 ecu_mem[0x12B9 + i] = val;
             }
             hit = false;
@@ -453,17 +460,19 @@ namespace SelectMonitor_for_Windows
             if (!isSVX)
                 return;
             btn_read_error.IsEnabled = false;
+            bool ret = true;
             for (int i = 0; i < 4; ++i)
             {
-                if (ecu_mem[0x1026 + i] != 0)
+                if (ret && ecu_mem[0x1026 + i] != 0)
                 {
-                    if (writeECUMem(0x1026 + i, 0))
+                    ret = writeECUMem(0x1026 + i, 0);
+                    if (ret)
                     {
                         ecu_mem[0x1026 + i] = 0;
                     }
                 }
             }
-            tb_read_error.Text = "";
+            if (ret) tb_read_error.Text = "";
             btn_read_error.IsEnabled = true;
         }
 
@@ -472,17 +481,19 @@ namespace SelectMonitor_for_Windows
             if (!isSVX)
                 return;
             btn_mem_error.IsEnabled = false;
+            bool ret = true;
             for (int i = 0; i < 4; ++i)
             {
-                if (ecu_mem[0x12B9 + i] != 0)
+                if (ret && ecu_mem[0x12B9 + i] != 0)
                 {
-                    if (writeECUMem(0x12B9 + i, 0))
+                    ret = writeECUMem(0x12B9 + i, 0);
+                    if (ret)
                     {
                         ecu_mem[0x12B9 + i] = 0;
                     }
                 }
             }
-            tb_mem_error.Text = "";
+            if (ret) tb_mem_error.Text = "";
             btn_mem_error.IsEnabled = true;
         }
 
