@@ -44,7 +44,7 @@ namespace SelectMonitor_for_Windows
                                 {
                                     read_4ws_mem[addr] = valWs;
                                     read_4ws_mem_valid[addr] = true;
-                                    if ((++addr & CMD_RETRY) == 0)
+                                    if ((++addr & 0x0F) == 0)
                                     {
                                         update4wsMemDump();
                                         update_4ws_dump_pos(addr);

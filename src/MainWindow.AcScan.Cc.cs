@@ -142,7 +142,7 @@ namespace SelectMonitor_for_Windows
             }
 
             int retryMax;
-            if (bQuick == true) retryMax = TAB_CC_ROM;
+            if (bQuick == true) retryMax = 10;
             else retryMax = 20;
             for (int r=0; r<retryMax; r++)
             {
@@ -897,7 +897,7 @@ namespace SelectMonitor_for_Windows
                                 else
                                 {
                                     read_cc_mem_failed[addr] = true;
-                                    if (TAB_CC_ROM <= ++failCount)
+                                    if (10 <= ++failCount)
                                     {
                                         showStatus(Properties.Resources.str_read_fail + String.Format("Addr:{0:X4}", addr));
                                         addr++;
@@ -1000,8 +1000,8 @@ namespace SelectMonitor_for_Windows
 
             byte[] txBuffer = new byte[2];
 
-            txBuffer[0] = CMD_TIMEOUT;
-            txBuffer[1] = CMD_TIMEOUT;
+            txBuffer[0] = 0x12;
+            txBuffer[1] = 0x12;
             ftdiWrite(txBuffer, txBuffer.Length);
 
             // Responceが無くなるまで読み捨てる

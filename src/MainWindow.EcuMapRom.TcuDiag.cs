@@ -343,7 +343,7 @@ namespace SelectMonitor_for_Windows
                                 {
                                     read_ecu_mem[addr] = val;
                                     read_ecu_mem_valid[addr] = true;
-                                    if ((++addr & CMD_RETRY) == 0)
+                                    if ((++addr & 0x0F) == 0)
                                     {
                                         updateECUMemDump();
                                         update_ecu_dump_pos(addr);
@@ -510,15 +510,15 @@ namespace SelectMonitor_for_Windows
             errTCUStr[7] = Properties.Resources.tb_tcu_trouble_24;
             errTCUStr[8] = Properties.Resources.tb_tcu_trouble_25;
             errTCUStr[9] = Properties.Resources.str_tcu_trouble_26;
-            errTCUStr[TAB_CC_ROM] = Properties.Resources.tb_tcu_trouble_31;
-            errTCUStr[TAB_4WS_DIAG] = Properties.Resources.tb_tcu_trouble_32;
-            errTCUStr[TAB_4WS_INFO] = Properties.Resources.tb_tcu_trouble_33;
-            errTCUStr[TAB_4WS_MEM] = Properties.Resources.str_tcu_trouble_34;
+            errTCUStr[10] = Properties.Resources.tb_tcu_trouble_31;
+            errTCUStr[11] = Properties.Resources.tb_tcu_trouble_32;
+            errTCUStr[12] = Properties.Resources.tb_tcu_trouble_33;
+            errTCUStr[13] = Properties.Resources.str_tcu_trouble_34;
             errTCUStr[14] = Properties.Resources.str_tcu_trouble_35;
-            errTCUStr[CMD_RETRY] = Properties.Resources.str_tcu_trouble_41;
+            errTCUStr[15] = Properties.Resources.str_tcu_trouble_41;
             errTCUStr[16] = Properties.Resources.str_tcu_trouble_42;
             errTCUStr[17] = Properties.Resources.str_tcu_trouble_43;
-            errTCUStr[CMD_TIMEOUT] = Properties.Resources.str_tcu_trouble_44;
+            errTCUStr[18] = Properties.Resources.str_tcu_trouble_44;
             errTCUStr[19] = Properties.Resources.str_tcu_trouble_45;
             errTCUStr[20] = Properties.Resources.str_tcu_trouble_51;
             errTCUStr[21] = Properties.Resources.str_tcu_trouble_52;
