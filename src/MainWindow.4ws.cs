@@ -441,12 +441,12 @@ namespace SelectMonitor_for_Windows
 			DrawingVisual dv=new DrawingVisual();
 			DrawingContext dc=dv.RenderOpen();
 			Brush brush=new SolidColorBrush(Color.FromRgb(0xff, 0xff, 0xff));
-			dc.DrawRectangle(brush, null, new Rect(0, 0, 740, 190));
+			dc.DrawRectangle(brush, null, new Rect(0, 0, FWS_GRAPH_WIDTH, FWS_GRAPH_HEIGHT));
 			dc.Close();
 			bmp_4ws_graph.Render(dv);
 			// バッファクリア
-			for(int i=0;i<740;i++) {
-				for(int ch=0;ch<4;ch++) {
+			for(int i=0;i<FWS_GRAPH_WIDTH;i++) {
+				for(int ch=0;ch<NUM_4WS_ITEM;ch++) {
 					fwsData[i, ch]=0;
 				}
 			}
@@ -456,10 +456,10 @@ namespace SelectMonitor_for_Windows
 			DrawingVisual dv=new DrawingVisual();
 			DrawingContext dc=dv.RenderOpen();
 			Brush brush=new SolidColorBrush(Color.FromRgb(0xff, 0xff, 0xff));
-			dc.DrawRectangle(brush, null, new Rect(0, 0, 740, 190));
+			dc.DrawRectangle(brush, null, new Rect(0, 0, FWS_GRAPH_WIDTH, FWS_GRAPH_HEIGHT));
 			DrawSub_4ws ds=new DrawSub_4ws(dc, fwsItemIndex);
 
-			for(int ch=0;ch<4;ch++) {
+			for(int ch=0;ch<NUM_4WS_ITEM;ch++) {
 				ds.min_ival[ch]=fwsData[0, ch];
 				ds.max_ival[ch]=fwsData[0, ch];
 				if(fwsItemIndex[ch]>=0) {
@@ -486,7 +486,7 @@ namespace SelectMonitor_for_Windows
 					}
 				}
 			}
-			for(int ch=0;ch<4;ch++) {
+			for(int ch=0;ch<NUM_4WS_ITEM;ch++) {
 				if(fwsItemIndex[ch]>=0) {
 					ds.max_val[ch]=ds.max_ival[ch]*fwsParamRatio[fwsItemIndex[ch]]+fwsParamOffset[fwsItemIndex[ch]];
 					ds.min_val[ch]=ds.min_ival[ch]*fwsParamRatio[fwsItemIndex[ch]]+fwsParamOffset[fwsItemIndex[ch]];
@@ -499,7 +499,7 @@ namespace SelectMonitor_for_Windows
 
 			ds.draw_guide_line();
 			if(fwsDataPos>0) {
-				for(int ch=0;ch<4;ch++) {
+				for(int ch=0;ch<NUM_4WS_ITEM;ch++) {
 					if(fwsItemIndex[ch]>=0) {
 						ds.first(ch, fwsData[0, ch]);
 						for(int i=1;i<fwsDataPos;i++) {
@@ -543,9 +543,9 @@ namespace SelectMonitor_for_Windows
 			while(!isClosing) {
 				if(isComOpened && tabIndex==TAB_4WS_INFO && !b4WSUpdating) {
 					lock(fwsData) {
-						if(fwsDataPos>=730) {
-							for(int x=0;x<739;x++) {
-								for(int ch=0;ch<4;ch++) {
+						if(fwsDataPos>=FWS_DATA_WIDTH) {
+							for(int x=0;x<FWS_GRAPH_WIDTH-1;x++) {
+								for(int ch=0;ch<NUM_4WS_ITEM;ch++) {
 									fwsData[x, ch]=fwsData[x+1, ch];
 								}
 							}
@@ -554,7 +554,7 @@ namespace SelectMonitor_for_Windows
 
 						// データ更新
 						bool b_err=false;
-						for(int ch=0;ch<4;ch++) {
+						for(int ch=0;ch<NUM_4WS_ITEM;ch++) {
 							int index=fwsItemIndex[ch];
 							if(index>=0) {
 								bool b=true;

@@ -688,7 +688,7 @@ namespace SelectMonitor_for_Windows
                 byte val = 0;
                 if (readACMem(acParamAddr[k], out val, true))
                 {
-                    if ( (val == 0) && (k != 0) && (k < 8))
+                    if ( (val == 0) && (k != 0) && (k < TEMP_ITEMS))
                         continue;
                     ac_mem[acParamAddr[k]] = val;
                     acItemTextUpdate(k, val);
@@ -704,14 +704,14 @@ namespace SelectMonitor_for_Windows
             DrawingVisual dv = new DrawingVisual();
             DrawingContext drawingContext = dv.RenderOpen();
             Brush brush = new SolidColorBrush(Color.FromRgb(0xFF, 0xFF, 0xFF));
-            drawingContext.DrawRectangle(brush, null, new Rect(0, 0, 740, 190));
+            drawingContext.DrawRectangle(brush, null, new Rect(0, 0, AC_GRAPH_WIDTH, AC_GRAPH_HEIGHT));
             drawingContext.Close();
 
             bmp_ac_graph.Render(dv);
 
-            for (int kT = 0; kT < 740; kT++)
+            for (int kT = 0; kT < AC_GRAPH_WIDTH; kT++)
             {
-                for (int kA = 0; kA < 4; kA++)
+                for (int kA = 0; kA < NUM_AC_ITEM; kA++)
                 {
                     acData[kT, kA] = 0;
                 }
@@ -724,11 +724,11 @@ namespace SelectMonitor_for_Windows
             DrawingVisual dv = new DrawingVisual();
             DrawingContext drawingContext = dv.RenderOpen();
             Brush brush = new SolidColorBrush(Color.FromRgb(0xFF, 0xFF, 0xFF));
-            drawingContext.DrawRectangle(brush, null, new Rect(0, 0, 740, 190));
+            drawingContext.DrawRectangle(brush, null, new Rect(0, 0, AC_GRAPH_WIDTH, AC_GRAPH_HEIGHT));
 
             DrawSub_ac drawSub = new DrawSub_ac(drawingContext, acItemIndex);
 
-            for (int iAC = 0; iAC < 4; iAC++)               // item
+            for (int iAC = 0; iAC < NUM_AC_ITEM; iAC++)               // item
             {
                 drawSub.min_ival[iAC] = acData[0, iAC];
                 drawSub.max_ival[iAC] = acData[0, iAC];
@@ -769,7 +769,7 @@ namespace SelectMonitor_for_Windows
                 }
             }
 
-            for (int iAC = 0; iAC < 4; iAC++)               // item
+            for (int iAC = 0; iAC < NUM_AC_ITEM; iAC++)               // item
             {
                 if (acItemIndex[iAC] >= 0)
                 {
@@ -786,7 +786,7 @@ namespace SelectMonitor_for_Windows
 
             if (acDataPos > 0)
             {
-                for (int iAC = 0; iAC < 4; iAC++)               // item
+                for (int iAC = 0; iAC < NUM_AC_ITEM; iAC++)               // item
                 {
                     if (acItemIndex[iAC] >= 0)
                     {

@@ -20,18 +20,18 @@ namespace SelectMonitor_for_Windows
         {
             while (!isClosing)
             {
-                if(isComOpened == true && tabIndex == 8 && bACUpdating == false)
+                if(isComOpened == true && tabIndex == TAB_AC_INFO && bACUpdating == false)
                 {
                     bool bInvalid = false;
 
                     lock (acData)
                     {
                         // Shift Data
-                        if (acDataPos >= 730)
+                        if (acDataPos >= AC_DATA_WIDTH)
                         {
-                            for (int d = 0; d < 739; d++)
+                            for (int d = 0; d < AC_GRAPH_WIDTH - 1; d++)
                             {
-                                for (int i = 0; i < 4; i++)
+                                for (int i = 0; i < NUM_AC_ITEM; i++)
                                 {
                                     acData[d, i] = acData[d + 1, i];
                                 }
@@ -40,7 +40,7 @@ namespace SelectMonitor_for_Windows
                         }
 
                         bInvalid = false;
-                        for (int i = 0; i < 4; i++)
+                        for (int i = 0; i < NUM_AC_ITEM; i++)
                         {
                             int acIndex = acItemIndex[i];
                             if (acIndex >= 0)
@@ -48,7 +48,7 @@ namespace SelectMonitor_for_Windows
                                 byte ival = 0;
                                 if (readACMem(acParamAddr[acIndex], out ival, true))
                                 {
-                                    if(ival==0 && acIndex != 0 && acIndex < 8)
+                                    if(ival==0 && acIndex != 0 && acIndex < TEMP_ITEMS)
                                     {
                                         bInvalid = true;
                                     }
@@ -97,7 +97,7 @@ namespace SelectMonitor_for_Windows
         {
             while (!isClosing)
             {
-                if (isComOpened==true && tabIndex == 8)
+                if (isComOpened==true && tabIndex == TAB_AC_INFO)
                 {
                     this.Dispatcher.BeginInvoke(DispatcherPriority.Background,
                                                     new Action(() =>
@@ -414,13 +414,13 @@ namespace SelectMonitor_for_Windows
             DrawingContext dc = dv.RenderOpen();
 
             Brush brush = new SolidColorBrush(Color.FromRgb(255, 255, 255));
-            dc.DrawRectangle(brush, null, new System.Windows.Rect(0, 0, 740, 190));
+            dc.DrawRectangle(brush, null, new System.Windows.Rect(0, 0, CC_GRAPH_WIDTH, CC_GRAPH_HEIGHT));
             dc.Close();
             bmp_cc_graph.Render(dv);
 
-            for (int d = 0; d < 740; d++)
+            for (int d = 0; d < CC_GRAPH_WIDTH; d++)
             {
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NUM_CC_ITEM; i++)
                 {
                     ccData[d, i] = 0;
                 }
@@ -434,11 +434,11 @@ namespace SelectMonitor_for_Windows
             DrawingContext dc = dv.RenderOpen();
 
             Brush brush = new SolidColorBrush(Color.FromRgb(255, 255, 255));
-            dc.DrawRectangle(brush, null, new System.Windows.Rect(0, 0, 740, 190));
+            dc.DrawRectangle(brush, null, new System.Windows.Rect(0, 0, CC_GRAPH_WIDTH, CC_GRAPH_HEIGHT));
 
             DrawSub_cc ds = new DrawSub_cc(dc, ccItemIndex);
             
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NUM_CC_ITEM; i++)
             {
                 ds.min_ival[i] = ccData[0, i];
                 ds.max_ival[i] = ccData[0, i];
@@ -475,7 +475,7 @@ namespace SelectMonitor_for_Windows
                 }
             }
 
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < NUM_CC_ITEM; i++)
             {
                 if (ccItemIndex[i] >= 0 && ccItemIndex[i] < 2)
                 {
@@ -493,7 +493,7 @@ namespace SelectMonitor_for_Windows
 
             if (ccDataPos > 0)
             {
-                for (int i = 0; i < 4; i++)
+                for (int i = 0; i < NUM_CC_ITEM; i++)
                 {
                     if (ccItemIndex[i] >= 0 && ccItemIndex[i] < 2)
                     {
@@ -613,7 +613,7 @@ namespace SelectMonitor_for_Windows
         {
             while (!isClosing)
             {
-                if (isComOpened == true && tabIndex == 9)
+                if (isComOpened == true && tabIndex == TAB_CC)
                 {
                     if (bCCDetected == false)
                     {
@@ -627,11 +627,11 @@ namespace SelectMonitor_for_Windows
                         lock (ccData)
                         {
                             // Shift Data
-                            if (ccDataPos >= 730)
+                            if (ccDataPos >= CC_DATA_WIDTH)
                             {
-                                for (int d = 0; d < 739; d++)
+                                for (int d = 0; d < CC_GRAPH_WIDTH - 1; d++)
                                 {
-                                    for (int i = 0; i < 4; i++)
+                                    for (int i = 0; i < NUM_CC_ITEM; i++)
                                     {
                                         ccData[d, i] = ccData[d + 1, i];
                                     }
@@ -640,7 +640,7 @@ namespace SelectMonitor_for_Windows
                             }
 
                             bInvalid = false;
-                            for (int i = 0; i < 4; i++)
+                            for (int i = 0; i < NUM_CC_ITEM; i++)
                             {
                                 int ccIndex = ccItemIndex[i];
                                 if (ccIndex >= 0)
@@ -691,7 +691,7 @@ namespace SelectMonitor_for_Windows
         {
             while (!isClosing)
             {
-                if (isComOpened == true && tabIndex == 9)
+                if (isComOpened == true && tabIndex == TAB_CC)
                 {
                     this.Dispatcher.BeginInvoke(DispatcherPriority.Background,
                                                     new Action(() =>

@@ -277,7 +277,7 @@ namespace SelectMonitor_for_Windows
             byte[] ack = new byte[ACK_LENGTH];
             int ackLen = 0;
             int timeout = (CMD_TIMEOUT * cmd.Length);
-            int retry = 15;
+            int retry = CMD_RETRY;
             bool second_one = false;
             while (ackLen < ACK_LENGTH)
             {

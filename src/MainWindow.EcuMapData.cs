@@ -24,13 +24,13 @@ namespace SelectMonitor_for_Windows
             int mapAddr=0x0000;
             switch (mapKind)
             {
-                case 0:
+                case MAP_KIND_FUEL:
                     mapAddr = 0x8100;
                     break;
-                case 1:
+                case MAP_KIND_TIMING_BASE:
                     mapAddr = 0x84D0;
                     break;
-                case 2:
+                case MAP_KIND_TIMING_ADVANCE:
                     mapAddr = 0x84D0;
                     break;
                 default:
@@ -97,13 +97,13 @@ namespace SelectMonitor_for_Windows
             }
             switch (mapKind)
             {
-                case 0:
+                case MAP_KIND_FUEL:
                     mapAddr = 0x8110;
                     break;
-                case 1:
+                case MAP_KIND_TIMING_BASE:
                     mapAddr = 0x84E0;
                     break;
-                case 2:
+                case MAP_KIND_TIMING_ADVANCE:
                     mapAddr = 0x84E0;
                     break;
                 default:
@@ -172,13 +172,13 @@ namespace SelectMonitor_for_Windows
             }
             switch (mapKind)
             {
-                case 0:
+                case MAP_KIND_FUEL:
                     mapAddr = 0x8120;
                     break;
-                case 1:
+                case MAP_KIND_TIMING_BASE:
                     mapAddr = 0x8500;
                     break;
-                case 2:
+                case MAP_KIND_TIMING_ADVANCE:
                     mapAddr = 0x8E20;
                     break;
                 default:
@@ -725,13 +725,13 @@ namespace SelectMonitor_for_Windows
                 {
                     switch (mapKind)
                     {
-                        case 0:
+                        case MAP_KIND_FUEL:
                             mapdataarray2[i, j] = (0x8c - maparray[i, j]) / 1;
                             break;
-                        case 1:
+                        case MAP_KIND_TIMING_BASE:
                             mapdataarray2[i, j] = (56-maparray[i, j]) / 4;
                             break;
-                        case 2:
+                        case MAP_KIND_TIMING_ADVANCE:
                             mapdataarray2[i, j] = 4 + maparray[i, j] / 2;
                             break;
                         default:

@@ -63,20 +63,20 @@ namespace SelectMonitor_for_Windows
             btn_map_read.IsEnabled = false;
 
             int addr = 0;
-            for (int map = 0; map <= 2; ++map)
+            for (int map = MAP_KIND_FUEL; map <= MAP_KIND_TIMING_ADVANCE; ++map)
             {
                 switch (map)
                 {
                     default:
-                    case 0:
+                    case MAP_KIND_FUEL:
                         addr = 0x8100;
                         break;
 
-                    case 1:
+                    case MAP_KIND_TIMING_BASE:
                         addr = 0x84D0;
                         break;
 
-                    case 2:
+                    case MAP_KIND_TIMING_ADVANCE:
                         addr = 0x84D0;
                         break;
                 }
@@ -104,15 +104,15 @@ namespace SelectMonitor_for_Windows
                 switch (map)
                 {
                     default:
-                    case 0:
+                    case MAP_KIND_FUEL:
                         addr = 0x8110;
                         break;
 
-                    case 1:
+                    case MAP_KIND_TIMING_BASE:
                         addr = 0x84E0;
                         break;
 
-                    case 2:
+                    case MAP_KIND_TIMING_ADVANCE:
                         addr = 0x84E0;
                         break;
                 }
@@ -140,15 +140,15 @@ namespace SelectMonitor_for_Windows
                 switch (map)
                 {
                     default:
-                    case 0:
+                    case MAP_KIND_FUEL:
                         addr = 0x8120;
                         break;
 
-                    case 1:
+                    case MAP_KIND_TIMING_BASE:
                         addr = 0x8500;
                         break;
 
-                    case 2:
+                    case MAP_KIND_TIMING_ADVANCE:
                         addr = 0x8E20;
                         break;
                 }
@@ -713,7 +713,7 @@ namespace SelectMonitor_for_Windows
             byte[] ack = new byte[ACK_LENGTH];
             int ackLen = 0;
             int timeout = (CMD_TIMEOUT * cmd.Length);
-            int retry = 15;
+            int retry = CMD_RETRY;
             bool second_one = false;
             while (ackLen < ACK_LENGTH)
             {
