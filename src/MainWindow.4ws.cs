@@ -114,7 +114,7 @@ namespace SelectMonitor_for_Windows
 			btn_4ws_diag.IsEnabled=true;
 		}
 		private void btn_4ws_list_Click(object sender, RoutedEventArgs e) {
-			new TroubleCodeDialog3().ShowDialog();
+			new TroubleCodeDialog_4ws().ShowDialog();
 		}
 		private void btn_4WS_prev_clr_Click(object sender, RoutedEventArgs e) {
 			if(!isSVX)return;
@@ -280,7 +280,7 @@ namespace SelectMonitor_for_Windows
 		}
 
 		#region 4WS Info Tab
-		void init_4ws_tab() {
+		void init_4ws_info_tab() {
 			fwsParamStr[0]=Properties.Resources.tb_speed_rear;
 			fwsParamStr[1]=Properties.Resources.tb_speed_front;
 			cb_4ws_graph1.Items.Clear();
@@ -316,7 +316,7 @@ namespace SelectMonitor_for_Windows
 			while(!th_4ws_graph.IsAlive);
 		}
 
-		void enable_4ws_rom_items() {
+		void enable_4ws_info_items() {
 			btn_4ws_update.IsEnabled=true;
 			tb_4ws01.IsEnabled=true;
 			tb_4ws02.IsEnabled=true;
@@ -332,7 +332,7 @@ namespace SelectMonitor_for_Windows
 			tb_4ws22.IsEnabled=true;
 			tb_4ws23.IsEnabled=true;
 		}
-		void disable_4ws_rom_items() {
+		void disable_4ws_info_items() {
 			btn_4ws_update.IsEnabled=false;
 			tb_4ws01.IsEnabled=false;
 			tb_4ws01.Text="";

@@ -37,12 +37,12 @@ namespace SelectMonitor_for_Windows
 
                         do
                         {
-                            byte valWs = 0;
+                            byte val = 0;
                             if ((read_4ws_mem_valid[addr] != true) && (read_4ws_mem_failed[addr] != true))
                             {
-                                if (read4WSMem(addr, out valWs))
+                                if (read4WSMem(addr, out val))
                                 {
-                                    read_4ws_mem[addr] = valWs;
+                                    read_4ws_mem[addr] = val;
                                     read_4ws_mem_valid[addr] = true;
                                     if ((++addr & 0x0F) == 0)
                                     {
@@ -255,7 +255,7 @@ namespace SelectMonitor_for_Windows
 
         private void btn_ac_list_Click(object sender, RoutedEventArgs e)
         {
-            TroubleCodeDialog4 dlg = new TroubleCodeDialog4();
+            TroubleCodeDialog_ac dlg = new TroubleCodeDialog_ac();
             dlg.ShowDialog();
         }
 
@@ -263,19 +263,19 @@ namespace SelectMonitor_for_Windows
         {
             if (!isSVX) return;
             btn_ac_diag.IsEnabled = false;
-            bool isA = true;
+            bool ret = true;
             for (int k = 0; k < 3; k++)
             {
-                if (isA && ac_mem[18 + k] != 0)
+                if (ret && ac_mem[18 + k] != 0)
                 {
-                    isA = writeACMem(18 + k, 0);
-                    if (isA)
+                    ret = writeACMem(18 + k, 0);
+                    if (ret)
                     {
                         ac_mem[18 + k] = 0;
                     }
                 }
             }
-            if (isA) tb_ac_prev.Text = "";
+            if (ret) tb_ac_prev.Text = "";
             btn_ac_diag.IsEnabled = true;
         }
 
@@ -289,13 +289,13 @@ namespace SelectMonitor_for_Windows
             sendStop();
             flush_com_read();
 
-            byte[] preamble = { 0x89, (byte)((addr >> 8) & 0xff), (byte)(addr & 0xff), 0x00,
+            byte[] cmd = { 0x89, (byte)((addr >> 8) & 0xff), (byte)(addr & 0xff), 0x00,
                                 0x89, (byte)((addr >> 8) & 0xff), (byte)(addr & 0xff), 0x00 };
 
-            ftdiWrite(preamble, preamble.Length);
+            ftdiWrite(cmd, cmd.Length);
 
             byte[] code = new byte[6];
-            int tick = CMD_TIMEOUT * preamble.Length + 10;
+            int tick = CMD_TIMEOUT * cmd.Length + 10;
             int retry = CMD_RETRY;
             int cnt_try = 0;
 
@@ -311,7 +311,7 @@ namespace SelectMonitor_for_Windows
                     {
                         if (kCode == 6)
                         {
-                            if (code[0] == preamble[1] && code[1] == preamble[2] && code[3] == preamble[1] && code[4] == preamble[2] && code[2] == code[5])
+                            if (code[0] == cmd[1] && code[1] == cmd[2] && code[3] == cmd[1] && code[4] == cmd[2] && code[2] == code[5])
                             {
                                 val = code[2];
                                 bSucc = true;
@@ -331,7 +331,7 @@ namespace SelectMonitor_for_Windows
                                     return false;
                                 }
                                 cnt_try = 0;
-                                ftdiWrite(preamble, preamble.Length);  // retransmit
+                                ftdiWrite(cmd, cmd.Length);  // retransmit
                             }
                         }
                     }
@@ -339,7 +339,7 @@ namespace SelectMonitor_for_Windows
                     {
                         if (kCode == 3)
                         {
-                            if (code[0] == preamble[1] && code[1] == preamble[2])
+                            if (code[0] == cmd[1] && code[1] == cmd[2])
                             {
                                 val = code[2];
                                 bSucc = true;
@@ -356,7 +356,7 @@ namespace SelectMonitor_for_Windows
                                     return false;
                                 }
                                 cnt_try = 0;
-                                ftdiWrite(preamble, preamble.Length);  // retransmit
+                                ftdiWrite(cmd, cmd.Length);  // retransmit
                             }
                         }
                     }
@@ -373,8 +373,8 @@ namespace SelectMonitor_for_Windows
                         }
                         else
                         {
-                            tick = CMD_TIMEOUT * preamble.Length;
-                            ftdiWrite(preamble, preamble.Length);  // retransmit
+                            tick = CMD_TIMEOUT * cmd.Length;
+                            ftdiWrite(cmd, cmd.Length);  // retransmit
                         }
                     }
                 }

@@ -117,7 +117,7 @@ namespace SelectMonitor_for_Windows
         private bool readCCMemCore(int addr, out byte val, bool bQuick)
         {
             bool ret = false;
-            byte[] rxBuffer = new byte[1];
+            byte[] txBuffer = new byte[1];
             val = 0;
 
             if (isComOpened == false) return false;
@@ -148,33 +148,33 @@ namespace SelectMonitor_for_Windows
             {
                 int tx = 0;
                 int rx = 0;
-                uint tmp = 0xffffffff;
+                uint rxBits = 0xffffffff;
 
                 while (tx < (cmd.Length + 8)*16)
                 {
                     if (tx >= cmd.Length * 16)
                     {
-                        if ((tx & 1) == 0) rxBuffer[0] = 0x01;
-                        else rxBuffer[0] = 0x05;
+                        if ((tx & 1) == 0) txBuffer[0] = 0x01;
+                        else txBuffer[0] = 0x05;
                     }
                     else
                     {
                         if ((cmd[tx / 16] & (1 << ((tx / 2) & 7))) == 0)
                         {
-                            if ((tx & 1) == 0) rxBuffer[0] = 0x00;
-                            else rxBuffer[0] = 0x04;
+                            if ((tx & 1) == 0) txBuffer[0] = 0x00;
+                            else txBuffer[0] = 0x04;
                         }
                         else
                         {
-                            if ((tx & 1) == 0) rxBuffer[0] = 0x01;
-                            else rxBuffer[0] = 0x05;
+                            if ((tx & 1) == 0) txBuffer[0] = 0x01;
+                            else txBuffer[0] = 0x05;
                         }
                     }
-                    if (ftdiWrite(rxBuffer, 1) == true) ++tx;
+                    if (ftdiWrite(txBuffer, 1) == true) ++tx;
                 }
 
-                rxBuffer[0] = 0x05;
-                ftdiWrite(rxBuffer, rxBuffer.Length);
+                txBuffer[0] = 0x05;
+                ftdiWrite(txBuffer, txBuffer.Length);
 
                 byte[] rx1 = new byte[1];
                 uint rx1Size = 0;
@@ -188,14 +188,14 @@ namespace SelectMonitor_for_Windows
                     {
                         if ((rx & 1) == 1)
                         {
-                            if ((rx1[0] & (1 << 1)) != 0) tmp = (tmp >> 1) | 0x80000000;
-                            else tmp = (tmp >> 1);
+                            if ((rx1[0] & (1 << 1)) != 0) rxBits = (rxBits >> 1) | 0x80000000;
+                            else rxBits = (rxBits >> 1);
 
-                            if(((tmp & 0xff) == (addr >> 8))
-                                && ((tmp >> 8 & 0xff) == (addr & 0xff)))
+                            if(((rxBits & 0xff) == (addr >> 8))
+                                && ((rxBits >> 8 & 0xff) == (addr & 0xff)))
                             {
-                                val = (byte)((tmp >> 16) & 0xff);
-                                byte chksum = (byte)((tmp >> 24) & 0xff);
+                                val = (byte)((rxBits >> 16) & 0xff);
+                                byte chksum = (byte)((rxBits >> 24) & 0xff);
                                 if ((((cmd[0] + cmd[1] + cmd[2] + cmd[3] + val + chksum) & 0xff) == 0xff))
                                 {
                                     ret = true;

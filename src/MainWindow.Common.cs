@@ -45,7 +45,7 @@ namespace SelectMonitor_for_Windows
             init_cc_info_tab();
             init_cc_rom_tab();
             init_4ws_diag_tab();
-            init_4ws_tab();
+            init_4ws_info_tab();
             init_4ws_mem_tab();
 
             string build = "Build " + Assembly.GetExecutingAssembly().GetName().Version;
@@ -75,7 +75,7 @@ namespace SelectMonitor_for_Windows
             enable_cc_info_items();
             enable_cc_rom_items();
             enable_4ws_diag_items();
-            enable_4ws_rom_items();
+            enable_4ws_info_items();
             enable_4ws_mem_items();
         }
 
@@ -92,7 +92,7 @@ namespace SelectMonitor_for_Windows
             disable_cc_info_items();
             disable_cc_rom_items();
             disable_4ws_diag_items();
-            disable_4ws_rom_items();
+            disable_4ws_info_items();
             disable_4ws_mem_items();
         }
 
@@ -102,7 +102,7 @@ namespace SelectMonitor_for_Windows
             close_com_port();
         }
 
-        private void TabContol_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // コンボボックスのSelectionChangedもここへ来るので、タブの切り替えだけを扱う
             if (e.OriginalSource != TabControl) return;

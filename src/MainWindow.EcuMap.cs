@@ -15,7 +15,7 @@ namespace SelectMonitor_for_Windows
         private byte[] temp_ecu_mem = new byte[0x10000];    // .binファイルから読んだマップ
         private string[] mapKindStr = new string[3];
 
-        // 読み込み領域 (CB_ECU_IO, CB_ECU_RAM, CB_ECU_ATMOSPHERIC, CB_ECU_KNKNOWN, CB_ECU_ROMの順)
+        // 読み込み領域 (CB_ECU_IO, CB_ECU_RAM, CB_ECU_ATMOSPHERIC, CB_ECU_UNKNOWN, CB_ECU_ROMの順)
         private string[] ecuRomReadStr = new string[5];
         private int[] ecuMemTop = new int[5] { 0x0000, 0x1000, 0x2000, 0x4000, 0x8000 };
         private int[] ecuMemSize = new int[5] { 0x0100, 0x0500, 0x0801, 0x0120, 0x8000 };
@@ -72,7 +72,7 @@ namespace SelectMonitor_for_Windows
     }
 
     // マップの1マス(4頂点)
-    public class v
+    public class MapQuad
     {
         public Point3D[] vertices;
 

@@ -718,7 +718,7 @@ namespace SelectMonitor_for_Windows
                 tb_mapFE.Text        = "";
                 tb_mapFF.Text        = "";
             }
-            int[,] mapdataarray2 = new int[16, 16];
+            int[,] mapHeight = new int[16, 16];
             for (int i = 0; i < 16; i++)
             {
                 for (int j = 0; j < 16; j++)
@@ -726,13 +726,13 @@ namespace SelectMonitor_for_Windows
                     switch (mapKind)
                     {
                         case MAP_KIND_FUEL:
-                            mapdataarray2[i, j] = (0x8c - maparray[i, j]) / 1;
+                            mapHeight[i, j] = (0x8c - maparray[i, j]) / 1;
                             break;
                         case MAP_KIND_TIMING_BASE:
-                            mapdataarray2[i, j] = (56-maparray[i, j]) / 4;
+                            mapHeight[i, j] = (56-maparray[i, j]) / 4;
                             break;
                         case MAP_KIND_TIMING_ADVANCE:
-                            mapdataarray2[i, j] = 4 + maparray[i, j] / 2;
+                            mapHeight[i, j] = 4 + maparray[i, j] / 2;
                             break;
                         default:
                             return;
@@ -764,26 +764,26 @@ namespace SelectMonitor_for_Windows
             {
                 for (int j = 0; j < 15; j++)
                 {
-                    v vv = new v();
+                    MapQuad quad = new MapQuad();
 
-                    double v0 = mapdataarray2[i + 0, j + 0];
-                    double v1 = mapdataarray2[i + 0, j + 1];
-                    double v2 = mapdataarray2[i + 1, j + 0];
-                    double v3 = mapdataarray2[i + 1, j + 1];
+                    double v0 = mapHeight[i + 0, j + 0];
+                    double v1 = mapHeight[i + 0, j + 1];
+                    double v2 = mapHeight[i + 1, j + 0];
+                    double v3 = mapHeight[i + 1, j + 1];
                     double vm = Math.Min(v0, Math.Min(v1, Math.Min(v2, v3)));
                     int idx = (int)Math.Max(Math.Min(0x0f, vm), 0);
 
-                    vv.vertices = new Point3D[4]
-                        { new Point3D((j + 0)*1, mapdataarray2[i + 0, j + 0], (i + 0)*1.4),
-                            new Point3D((j + 1)*1, mapdataarray2[i + 0, j + 1], (i + 0)*1.4),
-                            new Point3D((j + 0)*1, mapdataarray2[i + 1, j + 0], (i + 1)*1.4),
-                            new Point3D((j + 1)*1, mapdataarray2[i + 1, j + 1], (i + 1)*1.4) };
+                    quad.vertices = new Point3D[4]
+                        { new Point3D((j + 0)*1, mapHeight[i + 0, j + 0], (i + 0)*1.4),
+                            new Point3D((j + 1)*1, mapHeight[i + 0, j + 1], (i + 0)*1.4),
+                            new Point3D((j + 0)*1, mapHeight[i + 1, j + 0], (i + 1)*1.4),
+                            new Point3D((j + 1)*1, mapHeight[i + 1, j + 1], (i + 1)*1.4) };
 
-                    Point3D[] vv2 = new[] { vv[0, 1, 2, 3], vv[1, 0, 3, 2] }
+                    Point3D[] triangles = new[] { quad[0, 1, 2, 3], quad[1, 0, 3, 2] }
                         .SelectMany(x => x).ToArray();
 
                     GeometryModel3D m = new GeometryModel3D()
-                    { Geometry = new MeshGeometry3D() { Positions = new Point3DCollection(vv2) }, Material = new DiffuseMaterial(colors[idx]) };
+                    { Geometry = new MeshGeometry3D() { Positions = new Point3DCollection(triangles) }, Material = new DiffuseMaterial(colors[idx]) };
                     viewport3D.Children.Add(new ModelVisual3D() { Content = m });
                 }
             }

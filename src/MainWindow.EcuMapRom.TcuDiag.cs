@@ -431,18 +431,18 @@ namespace SelectMonitor_for_Windows
 
         private void btn_ecu_rom_save_Click(object sender, RoutedEventArgs e)
         {
-            System.Windows.Forms.OpenFileDialog func = new System.Windows.Forms.OpenFileDialog();
-            func.FileName = "";
-            func.Title = Properties.Resources.str_save_filename;
-            func.Filter = "bin files |*.bin";
-            func.RestoreDirectory = true;
-            func.CheckFileExists = false;
-            func.CheckPathExists = true;
+            System.Windows.Forms.OpenFileDialog dlg = new System.Windows.Forms.OpenFileDialog();
+            dlg.FileName = "";
+            dlg.Title = Properties.Resources.str_save_filename;
+            dlg.Filter = "bin files |*.bin";
+            dlg.RestoreDirectory = true;
+            dlg.CheckFileExists = false;
+            dlg.CheckPathExists = true;
 
-            if (func.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                string dirName = System.IO.Path.GetDirectoryName(func.FileName);
-                string newFileName = System.IO.Path.GetFileName(func.FileName);
+                string dirName = System.IO.Path.GetDirectoryName(dlg.FileName);
+                string newFileName = System.IO.Path.GetFileName(dlg.FileName);
                 FileStream fout = null;
                 try
                 {
@@ -842,7 +842,7 @@ namespace SelectMonitor_for_Windows
 
         private void btn_tcu_list_Click(object sender, RoutedEventArgs e)
         {
-            TroubleCodeDialog2 diag = new TroubleCodeDialog2();
+            TroubleCodeDialog_tcu diag = new TroubleCodeDialog_tcu();
 
             diag.ShowDialog();
  

@@ -45,7 +45,7 @@ namespace SelectMonitor_for_Windows
             Build4wsMemTab();
             BuildInfoTab();
 
-            TabControl.SelectionChanged += TabContol_SelectionChanged;
+            TabControl.SelectionChanged += TabControl_SelectionChanged;
         }
 
         private void BuildEcuDiagTab()
@@ -335,10 +335,10 @@ namespace SelectMonitor_for_Windows
             tb_tcu_lever = AddValueBox(values, "tb_tcu_lever");
             tb_tcu_diff_lock = AddValueBox(values, "tb_tcu_diff_lock");
             tb_tcu_power_mode = AddValueBox(values, "tb_tcu_power_mode");
-            tb_tcu_cluse_ctrl = AddValueBox(values, "tb_tcu_cluse_ctrl");
+            tb_tcu_cruise_ctrl = AddValueBox(values, "tb_tcu_cruise_ctrl");
             tb_tcu_abs = AddValueBox(values, "tb_tcu_abs");
             tb_tcu_manu = AddValueBox(values, "tb_tcu_manu");
-            tb_tcu_break = AddValueBox(values, "tb_tcu_break");
+            tb_tcu_brake = AddValueBox(values, "tb_tcu_brake");
 
             WrapPanel graphs = AddLayoutRow(page);
             cb_tcu_graph1 = AddComboBox(graphs, "cb_tcu_graph1", cb_tcu_graph1_SelectionChanged);

@@ -118,7 +118,7 @@ namespace SelectMonitor_for_Windows
         private const Int32 CB_ECU_IO = 0;        // ラジオボタンのインデックス
         private const Int32 CB_ECU_RAM = 1;       // ラジオボタンのインデックス
         private const Int32 CB_ECU_ATMOSPHERIC = 2;       // ラジオボタンのインデックス
-        private const Int32 CB_ECU_KNKNOWN = 3;       // ラジオボタンのインデックス
+        private const Int32 CB_ECU_UNKNOWN = 3;       // ラジオボタンのインデックス
         private const Int32 CB_ECU_ROM = 4;       // ラジオボタンのインデックス
         private const Int32 CB_ECU_ALL = 5;       // ラジオボタンのインデックス
 
@@ -581,10 +581,10 @@ namespace SelectMonitor_for_Windows
         internal TextBox tb_tcu_lever;
         internal TextBox tb_tcu_diff_lock;
         internal TextBox tb_tcu_power_mode;
-        internal TextBox tb_tcu_cluse_ctrl;
+        internal TextBox tb_tcu_cruise_ctrl;
         internal TextBox tb_tcu_abs;
         internal TextBox tb_tcu_manu;
-        internal TextBox tb_tcu_break;
+        internal TextBox tb_tcu_brake;
         internal ComboBox cb_tcu_graph1;
         internal ComboBox cb_tcu_graph2;
         internal ComboBox cb_tcu_graph3;

@@ -57,9 +57,9 @@ namespace SelectMonitor_for_Windows
     }
 
     // TCUの故障コード一覧
-    public class TroubleCodeDialog2 : TroubleCodeDialog
+    public class TroubleCodeDialog_tcu : TroubleCodeDialog
     {
-        public TroubleCodeDialog2() : base(new string[]
+        public TroubleCodeDialog_tcu() : base(new string[]
         {
             Properties.Resources.tb_tcu_trouble_11,
             Properties.Resources.tb_tcu_trouble_12,
@@ -92,9 +92,9 @@ namespace SelectMonitor_for_Windows
     }
 
     // 4WSの故障コード一覧
-    public class TroubleCodeDialog3 : TroubleCodeDialog
+    public class TroubleCodeDialog_4ws : TroubleCodeDialog
     {
-        public TroubleCodeDialog3() : base(new string[]
+        public TroubleCodeDialog_4ws() : base(new string[]
         {
             Properties.Resources.tb_4ws_trouble_11,
             Properties.Resources.tb_4ws_trouble_13,
@@ -119,9 +119,9 @@ namespace SelectMonitor_for_Windows
     }
 
     // エアコンの故障コード一覧
-    public class TroubleCodeDialog4 : TroubleCodeDialog
+    public class TroubleCodeDialog_ac : TroubleCodeDialog
     {
-        public TroubleCodeDialog4() : base(new string[]
+        public TroubleCodeDialog_ac() : base(new string[]
         {
             Properties.Resources.tb_ac_trouble_11,
             Properties.Resources.tb_ac_trouble_12,
