@@ -420,7 +420,7 @@ namespace SelectMonitor_for_Windows
 						b=read4WSMem(fwsParamAddr[i]+1, out l8);
 						if(b) {
 							fws_mem[fwsParamAddr[i]+1]=l8;
-							ushort val=(ushort)((((ushort)u8<<8)|l8)&fwsMask[i]);
+							ushort val=(ushort)(((u8<<8)|l8)&fwsMask[i]);
 							fwsItemTextUpdate(i, val);
 						}
 					}
@@ -474,7 +474,7 @@ namespace SelectMonitor_for_Windows
 					offset=32;
 					if(center-offset/2<0) {
 						ds.min_ival[ch]=0;
-						ds.max_ival[ch]=(byte)offset;
+						ds.max_ival[ch]=offset;
 					}
 					else if(center+offset/2>255) {
 						ds.min_ival[ch]=255-offset;
@@ -567,8 +567,8 @@ namespace SelectMonitor_for_Windows
 										b=read4WSMem(fwsParamAddr[index]+1, out l8);
 										if(b) {
 											fws_mem[fwsParamAddr[index]+1]=l8;
-											ushort val=(ushort)((((ushort)u8<<8)|l8)&fwsMask[index]);
-											fwsData[fwsDataPos, ch]=(ushort)(val);
+											ushort val=(ushort)(((u8<<8)|l8)&fwsMask[index]);
+											fwsData[fwsDataPos, ch]=val;
 											this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => {
 												fwsItemTextUpdate(index, val);
 											}));
@@ -666,8 +666,7 @@ namespace SelectMonitor_for_Windows
 						}
 						p.Inlines.Add(r);
 					}
-					Run run=new Run("\n");
-					p.Inlines.Add(run);
+					p.Inlines.Add(new Run("\n"));
 				}
 			}
 			fldoc.Blocks.Add(p);

@@ -48,7 +48,7 @@ namespace SelectMonitor_for_Windows
                                     {
                                         update4wsMemDump();
                                         update_4ws_dump_pos(addr);
-                                        this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => { pb_4ws_mem_read.Value = (double)((addr - startAddr) * 100 / (lastAddr + 1 - startAddr)); }));
+                                        this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => { pb_4ws_mem_read.Value = (addr - startAddr) * 100 / (lastAddr + 1 - startAddr); }));
                                     }
                                     else if (addr > lastAddr)
                                     {
@@ -210,19 +210,16 @@ namespace SelectMonitor_for_Windows
         private void readACTroubleCode()
         {
             if (!isSVX) return;
-            if (isSVX)
+            byte val = 0;
+            if (readACMem(18, out val, true))
             {
-                byte val = 0;
-                if (readACMem(18, out val, true))
+                ac_mem[18] = val;
+                if (readACMem(19, out val, true))
                 {
-                    ac_mem[18] = val;
-                    if (readACMem(19, out val, true))
+                    ac_mem[19] = val;
+                    if (readACMem(20, out val, true))
                     {
-                        ac_mem[19] = val;
-                        if (readACMem(20, out val, true))
-                        {
-                            ac_mem[20] = val;
-                        }
+                        ac_mem[20] = val;
                     }
                 }
             }
@@ -279,7 +276,7 @@ namespace SelectMonitor_for_Windows
             btn_ac_diag.IsEnabled = true;
         }
 
-        private bool readACMemCore(int addr, out byte val, bool bDoubleCheck)   //  !A
+        private bool readACMemCore(int addr, out byte val, bool bDoubleCheck)
         {
             bool bSucc = false;
             val = 0;
@@ -384,7 +381,7 @@ namespace SelectMonitor_for_Windows
         }
 
 
-        private bool readACMem(int addr, out byte val, bool bDoubleCheck)   //  !A
+        private bool readACMem(int addr, out byte val, bool bDoubleCheck)
         {
             bool bSucc = false;
             val = 0;
@@ -396,10 +393,8 @@ namespace SelectMonitor_for_Windows
             return bSucc;
         }
 
-        private bool writeACMemCore(int addr, byte val)  // !A
+        private bool writeACMemCore(int addr, byte val)
         {
-            val = 0;
-
             if (!isComOpened) return false;
 
             sendStop();
@@ -418,7 +413,7 @@ namespace SelectMonitor_for_Windows
                 cmd[k * 4] = 0xAA;
                 cmd[k * 4 + 1] = (byte)((addr >> 8) & 0xff);
                 cmd[k * 4 + 2] = (byte)(addr & 0xff);
-                cmd[k * 4 + 3] = (byte)val;
+                cmd[k * 4 + 3] = val;
             }
             if (!ftdiWrite(cmd, cmd.Length))
             {
@@ -487,10 +482,9 @@ namespace SelectMonitor_for_Windows
             return true;
         }
 
-        private bool writeACMem(int addr, byte val)  // !A
+        private bool writeACMem(int addr, byte val)
         {
             bool bSucc = false;
-            val = 0;
 
             lock (lockObject)
             {
@@ -648,7 +642,7 @@ namespace SelectMonitor_for_Windows
 
         public void acItemTextUpdate(int index, byte ival)
         {
-            double val = ((double)ival) * acParamRatio[index] + acParamOffset[index];
+            double val = ival * acParamRatio[index] + acParamOffset[index];
             switch(index)
             {
             case 0: tb_ac01.Text = acItemStr(index, val); break;
@@ -746,25 +740,25 @@ namespace SelectMonitor_for_Windows
                         }
                     }
                 }
-                int delt = (int)drawSub.max_ival[iAC] - (int)drawSub.min_ival[iAC];
-                int aver = ((int)drawSub.max_ival[iAC] + (int)drawSub.min_ival[iAC]) / 2;
+                int delt = drawSub.max_ival[iAC] - drawSub.min_ival[iAC];
+                int aver = (drawSub.max_ival[iAC] + drawSub.min_ival[iAC]) / 2;
                 if (delt < 32)
                 {
                     delt = 32;
                     if (aver - delt/2 < 0)
                     {
                         drawSub.min_ival[iAC] = 0;
-                        drawSub.max_ival[iAC] = (byte)delt;
+                        drawSub.max_ival[iAC] = delt;
                     }
                     else if (aver + delt / 2 > 255)
                     {
-                        drawSub.min_ival[iAC] = (byte)(255 - delt);
+                        drawSub.min_ival[iAC] = 255 - delt;
                         drawSub.max_ival[iAC] = 255;
                     }
                     else
                     {
-                        drawSub.min_ival[iAC] = (byte)(aver - delt / 2);
-                        drawSub.max_ival[iAC] = (byte)(aver + delt / 2);
+                        drawSub.min_ival[iAC] = aver - delt / 2;
+                        drawSub.max_ival[iAC] = aver + delt / 2;
                     }
                 }
             }
@@ -773,13 +767,13 @@ namespace SelectMonitor_for_Windows
             {
                 if (acItemIndex[iAC] >= 0)
                 {
-                    drawSub.max_val[iAC] = (double)drawSub.max_ival[iAC] * acParamRatio[acItemIndex[iAC]] + acParamOffset[acItemIndex[iAC]];
-                    drawSub.min_val[iAC] = (double)drawSub.min_ival[iAC] * acParamRatio[acItemIndex[iAC]] + acParamOffset[acItemIndex[iAC]];
+                    drawSub.max_val[iAC] = drawSub.max_ival[iAC] * acParamRatio[acItemIndex[iAC]] + acParamOffset[acItemIndex[iAC]];
+                    drawSub.min_val[iAC] = drawSub.min_ival[iAC] * acParamRatio[acItemIndex[iAC]] + acParamOffset[acItemIndex[iAC]];
                 }
                 else
                 {
-                    drawSub.max_val[iAC] = (double)drawSub.max_ival[iAC];
-                    drawSub.min_val[iAC] = (double)drawSub.min_ival[iAC];
+                    drawSub.max_val[iAC] = drawSub.max_ival[iAC];
+                    drawSub.min_val[iAC] = drawSub.min_ival[iAC];
                 }
             }
             drawSub.draw_guide_line();

@@ -128,18 +128,11 @@ namespace SelectMonitor_for_Windows
             m_Ftdi.SetBitMode(0x05, 0x04);
 
             byte[] cmd = new byte[5];
-            cmd[0] = (byte)0xab;
+            cmd[0] = 0xab;
             cmd[1] = (byte)((addr >> 8) & 0xff);
             cmd[2] = (byte)(addr & 0xff);
             cmd[3] = 0x00;
             cmd[4] = (byte)(0xff - cmd[0] - cmd[1] - cmd[2] - cmd[3]);
-
-            string s;
-            s = "CC Rd: CMD ";
-            for(int i=0; i<cmd.Length; i++)
-            {
-                s += string.Format("{0:X2}", cmd[i]);
-            }
 
             int retryMax;
             if (bQuick == true) retryMax = 10;
@@ -183,7 +176,7 @@ namespace SelectMonitor_for_Windows
 
                 while(readRetry > 0)
                 {
-                    m_Ftdi.Read(rx1, (uint)1, ref rx1Size);
+                    m_Ftdi.Read(rx1, 1, ref rx1Size);
                     if (rx1Size == 1)
                     {
                         if ((rx & 1) == 1)
@@ -759,9 +752,7 @@ namespace SelectMonitor_for_Windows
                 if (j < read_cc_mem.Length)
                 {
                     // Set Address
-                    {
-                        para.Inlines.Add(new Run(string.Format("{0:X4} :", j)));
-                    }
+                    para.Inlines.Add(new Run(string.Format("{0:X4} :", j)));
 
                     for (int i = 0; i < 16; i++)
                     {
@@ -772,10 +763,7 @@ namespace SelectMonitor_for_Windows
                     }
 
                     // \n を作成
-                    {
-                        Run nl = new Run("\n");
-                        para.Inlines.Add(nl);
-                    }
+                    para.Inlines.Add(new Run("\n"));
                 }
             }
 
@@ -966,9 +954,7 @@ namespace SelectMonitor_for_Windows
             ofd.CheckFileExists = false;
             ofd.CheckPathExists = true;
 
-            System.Windows.Forms.DialogResult result = ofd.ShowDialog();
-
-            if (result == System.Windows.Forms.DialogResult.OK)
+            if (ofd.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 // OK ボタンがクリックされたとき
                 string dir = System.IO.Path.GetDirectoryName(ofd.FileName);

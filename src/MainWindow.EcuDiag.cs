@@ -177,7 +177,7 @@ namespace SelectMonitor_for_Windows
                                 ack[2] = ack[3];
                                 ack[3] = ack[4];
                                 ack[4] = ack[5];
-                                ack[5] = (byte)0;
+                                ack[5] = 0;
                                 --ackLen;
                                 if (++cnt > 30)                // まだ足りない時
                                 {
@@ -203,7 +203,7 @@ namespace SelectMonitor_for_Windows
                             {
                                 ack[0] = ack[1];
                                 ack[1] = ack[2];
-                                ack[2] = (byte)0;
+                                ack[2] = 0;
                                 --ackLen;
                                 if (++cnt > 30)                // まだ足りない時
                                 {
@@ -304,7 +304,7 @@ namespace SelectMonitor_for_Windows
                         {
                             ack[0] = ack[1];
                             ack[1] = ack[2];
-                            ack[2] = (byte)0;
+                            ack[2] = 0;
                             --ackLen;
                         }
                     }

@@ -726,7 +726,7 @@ namespace SelectMonitor_for_Windows
                     switch (mapKind)
                     {
                         case MAP_KIND_FUEL:
-                            mapHeight[i, j] = (0x8c - maparray[i, j]) / 1;
+                            mapHeight[i, j] = 0x8c - maparray[i, j];
                             break;
                         case MAP_KIND_TIMING_BASE:
                             mapHeight[i, j] = (56-maparray[i, j]) / 4;

@@ -36,7 +36,7 @@ namespace SelectMonitor_for_Windows
                     Array.Clear(temp_ecu_mem, 0, temp_ecu_mem.Length);
                     fin.Read(temp_ecu_mem, 0, read_length);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     if (tb_status != null)
                         tb_status3.Text = String.Format("{0}をオープンできません", file_path);
@@ -219,15 +219,11 @@ namespace SelectMonitor_for_Windows
         private void enable_ecu_rom_items()
         {
             btn_ecu_rom_read.IsEnabled = true;
-
-            return;
         }
 
         private void disable_ecu_rom_items()
         {
             btn_ecu_rom_read.IsEnabled = false;
-
-            return;
         }
 
         private void updateECUMemDumpSub()
@@ -255,8 +251,7 @@ namespace SelectMonitor_for_Windows
                         }
                         para.Inlines.Add(r);
                     }
-                    Run r2 = new Run("\n");
-                    para.Inlines.Add(r2);
+                    para.Inlines.Add(new Run("\n"));
                 }
             }
             fd.Blocks.Add(para);
@@ -449,7 +444,7 @@ namespace SelectMonitor_for_Windows
                     fout = new FileStream(dirName + "\\" + newFileName, FileMode.Create, FileAccess.Write);
                     fout.Write(read_ecu_mem, 0, read_ecu_mem.Length);
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     if (tb_status != null)
                         showStatus(String.Format(Properties.Resources.fmt_cannot_open, newFileName));
@@ -611,7 +606,7 @@ namespace SelectMonitor_for_Windows
                                 ack[2] = ack[3];
                                 ack[3] = ack[4];
                                 ack[4] = ack[5];
-                                ack[5] = (byte)0;
+                                ack[5] = 0;
                                 --ackLen;
                                 if (++cnt > 30)                // まだ足りない時
                                 {
@@ -637,7 +632,7 @@ namespace SelectMonitor_for_Windows
                             {                                       
                                 ack[0] = ack[1];
                                 ack[1] = ack[2];
-                                ack[2] = (byte)0;
+                                ack[2] = 0;
                                 --ackLen;
                                 if (++cnt > 30)                // まだ足りない時
                                 {
@@ -740,7 +735,7 @@ namespace SelectMonitor_for_Windows
                         {
                             ack[0] = ack[1];
                             ack[1] = ack[2];
-                            ack[2] = (byte)0;
+                            ack[2] = 0;
                             --ackLen;
                         }
                     }
