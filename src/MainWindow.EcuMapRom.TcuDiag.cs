@@ -22,7 +22,7 @@ namespace SelectMonitor_for_Windows
     public partial class MainWindow : Window
     {
         ////////////////////////////////////////////////////////////////////////////////////////////
-        // MAP日付変更
+        // MAPファイル変更
         private void cb_ecufile_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (cb_ecufile.SelectedIndex != 0)
