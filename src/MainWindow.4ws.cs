@@ -116,7 +116,7 @@ namespace SelectMonitor_for_Windows
 		private void btn_4ws_list_Click(object sender, RoutedEventArgs e) {
 			new TroubleCodeDialog_4ws().ShowDialog();
 		}
-		private void btn_4WS_prev_clr_Click(object sender, RoutedEventArgs e) {
+		private void btn_4ws_prev_clr_Click(object sender, RoutedEventArgs e) {
 			if(!isSVX)return;
 			btn_4ws_diag.IsEnabled=false;
 			bool ret=true;

@@ -172,7 +172,7 @@ namespace SelectMonitor_for_Windows
                 }
             }
         }
-        private void init_AC_diag_tab()
+        private void init_ac_diag_tab()
         {
             errACStr[0] = Properties.Resources.tb_ac_trouble_11;
             errACStr[1] = Properties.Resources.tb_ac_trouble_12;

@@ -491,7 +491,7 @@ namespace SelectMonitor_for_Windows
 
             WrapPanel previous = AddLayoutRow(page);
             tb_4ws_prev = AddValueBox(previous, "tb_4ws_prev");
-            btn_4ws_prev_clr = AddButton(previous, "btn_4ws_prev_clr", btn_4WS_prev_clr_Click);
+            btn_4ws_prev_clr = AddButton(previous, "btn_4ws_prev_clr", btn_4ws_prev_clr_Click);
         }
 
         private void Build4wsInfoTab()

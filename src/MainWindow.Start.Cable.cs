@@ -40,7 +40,7 @@ namespace SelectMonitor_for_Windows
             init_tcu_diag_tab();
             init_tcu_info_tab();
             init_tcu_rom_tab();
-            init_AC_diag_tab();
+            init_ac_diag_tab();
             init_ac_info_tab();
             init_cc_info_tab();
             init_cc_rom_tab();
